@@ -1,0 +1,62 @@
+using System;
+using System.Runtime.Serialization;
+using CYVIVEX.SmartModelling.Common.Models.ACM;
+
+namespace CYVIVEX.SmartModelling.Common.Models.Enum
+{
+    [Serializable]
+    [DataContract(IsReference = true)]
+    public class SMACMStatus : SMEnumBase<string>
+    {
+        public SMACMStatus()
+        {
+
+        }
+        public SMACMStatus(string description, int value)
+        {
+            Description = description;
+            Value = value;
+        }
+        public override string ToString()
+        {
+            return Description;
+        }
+
+        public override bool Equals(object obj)
+        {
+            if (obj is SMACMStatus)
+                return this.Value == ((SMACMStatus)obj).Value;
+
+            return false;
+        }
+    }
+
+    public static class SMACMStatusExtensions
+    {
+        static SMACMStatus notpublished = new SMACMStatus("Not published", 0);
+        static SMACMStatus visible = new SMACMStatus("Visible", 2);
+        static SMACMStatus hidden = new SMACMStatus("Hidden", 1);
+        static SMACMStatus writable = new SMACMStatus("Writable", 3);
+
+        public static SMACMStatus GetSMACMStatus(this ACMVisibility val)
+        {
+            SMACMStatus type = null;
+            switch (val)
+            {
+                case ACMVisibility.NOTPUBLISHED:
+                    type = notpublished;
+                    break;
+                case ACMVisibility.HIDDEN:
+                    type = hidden;
+                    break;
+                case ACMVisibility.VISIBLE:
+                    type = visible;
+                    break;
+                case ACMVisibility.WRITABLE:
+                    type = writable;
+                    break;
+            }
+            return type;
+        }
+    }
+}

@@ -1,0 +1,169 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+
+namespace CYVIVEX.SmartModelling.Common.Models
+{
+    [Serializable]
+    [DataContract(IsReference = true)]
+    public class SMProperty : SMObject, IScopable
+    {
+        #region Properties
+
+        [DataMember]
+        public SMInstance Instance { get; set; }
+
+        [DataMember]
+        public SMMetaProperty MetaProperty { get; set; }
+
+        [DataMember]
+        public object PropertyValue
+        {
+            get
+            {
+                return m_indexValues.Count > 0 ? m_indexValues[0] : null;
+            }
+            set
+            {
+                if (m_indexValues.Count > 0)
+                {
+                    m_indexValues.RemoveAt(0);
+                    m_indexValues.Insert(0, value);
+                }
+                else
+                {
+                    m_indexValues.Add(value);
+                }
+            }
+        }
+
+        [DataMember]
+        public List<object> IndexValues
+        {
+            get
+            {
+                if (m_indexValues == null) m_indexValues = new List<object>();
+                if (m_indexValues.Count > 1)
+                {
+                    return m_indexValues.GetRange(1, m_indexValues.Count - 1);
+                }
+                else
+                {
+                    return new List<object>();
+                }
+            }
+            set
+            {
+                if (m_indexValues == null) m_indexValues = new List<object>();
+                if (value != null)
+                {
+                    if (m_indexValues.Count > 1)
+                    {
+                        m_indexValues.RemoveRange(1, m_indexValues.Count - 1);
+                    }
+                    else if (m_indexValues.Count == 0)
+                    {
+                        m_indexValues.Add(null);
+                    }
+                    m_indexValues.AddRange(value);
+                }
+            }
+        }
+
+        public SMSelectiveItem SelectedValue
+        {
+            get
+            {
+                return GetSelectedValue();
+            }
+            set
+            {
+                PropertyValue = value == null ? null : value.Value;
+            }
+        }
+        #endregion
+
+        #region Methods
+
+        private SMSelectiveItem GetSelectedValue()
+        {
+            if (MetaProperty.SelectiveList != null)
+            {
+                foreach (SMSelectiveItem si in MetaProperty.SelectiveList.SelectiveItems)
+                {
+                    if (si.Value != null && si.Value.Equals(PropertyValue)) return si;
+                }
+            }
+            return null;
+        }
+
+        public override int GetHashCode()
+        {
+            return base.GetHashCode() + (Instance != null ? 3 * Instance.GetHashCode() : 0);
+        }
+
+        public override string ToString()
+        {
+            return string.Format("{0} - {1}", Name, Description);
+        }
+
+        public override bool IsEqualUIDSufficientForSoftEquals
+        {
+            get { return false; }
+        }
+
+        public override bool Equals(SMObject other)
+        {
+            if (other is SMProperty)
+            {
+                SMProperty op = (SMProperty)other;
+                if (op.Name != Name || op.Instance?.UBIKID != Instance?.UBIKID) return false;
+                return true;
+            }
+            return false;
+        }
+
+        public override List<object> GetEssentialSoftEqualsKeys()
+        {
+            var l = new List<object>();
+            if (Instance != null)
+            {
+                l.Add(Instance.UBIKID);
+            }
+            else
+            {
+                l.Add(Name);
+                l.Add(GetType());
+            }
+            return l;
+        }
+
+        protected override bool InternalSoftEquals(SMObject other)
+        {
+            if (other is SMProperty)
+            {
+                SMProperty p2 = (SMProperty)other;
+                bool ret = false;
+                if (Instance == null)
+                {
+                    ret = p2.Instance == null;
+                }
+                else if (p2.Instance != null)
+                {
+                    ret = Instance.SoftEquals(p2.Instance);
+                }
+                return ret;
+            }
+            return false;
+        }
+        protected override void ClearCollections()
+        {
+            base.ClearCollections();
+            IndexValues.Clear();
+        }
+
+        #endregion
+
+        private List<object> m_indexValues = new List<object>();
+    }
+}

@@ -1,0 +1,56 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace CYVIVEX.SmartModelling.Common.Models
+{
+    [Serializable]
+    [DataContract(IsReference = true)]
+    public class SMUnitItem : SMObject
+    {
+        #region Properties
+
+        [DataMember]
+        public string Symbol { get; set; }
+
+        [DataMember]
+        public double Factor { get; set; }
+
+        [DataMember]
+        public double Offset { get; set; }
+
+        [DataMember]
+        public SMUnit UnitBase { get; set; }
+        #endregion
+
+        #region Methods
+        public override string ToString()
+        {
+            return Description + " (" + Symbol + ")";
+        }
+
+        protected override bool InternalSoftEquals(SMObject other)
+        {
+            if (other is SMUnitItem)
+            {
+                SMUnitItem oqi = (SMUnitItem)other;
+                if (UnitBase == null)
+                {
+                    if (oqi.UnitBase != null)
+                    {
+                        return false;
+                    }
+                }
+                if (UnitBase != null)
+                {
+                    if (!UnitBase.SoftEquals(oqi.UnitBase))
+                    {
+                        return false;
+                    }
+                }
+                return true;
+            }
+            return false;
+        }
+        #endregion
+    }
+}
