@@ -843,7 +843,7 @@ namespace CYVIVEX.SmartModelling.Common.Factory
         protected object ReadSystemPropertyValue(BaseClass c, SystemStrings id)
         {
             object value = null;
-            c.TryGetValue(id, ref value);
+            c.TryGetValue(id, out value);
             return value;
         }
 

@@ -29,6 +29,13 @@ namespace CYVIVEX.SmartModelling.Common.Models.Enum
 
             return false;
         }
+
+        public static readonly SMACMStatus NOTSLESSAMETA = new SMACMStatus("Not published", 0), READONLY = new SMACMStatus("Visible", 2), READWRITE = new SMACMStatus("Writable", 3);
+        public override int GetHashCode() { return Value; }
+        public static bool operator ==(SMACMStatus a, SMACMStatus b) { return ReferenceEquals(a, b) || (!ReferenceEquals(a, null) && a.Equals(b)); }
+        public static bool operator !=(SMACMStatus a, SMACMStatus b) { return !(a == b); }
+        public static bool operator ==(SMACMStatus a, int b) { return !ReferenceEquals(a, null) && a.Value == b; }
+        public static bool operator !=(SMACMStatus a, int b) { return !(a == b); }
     }
 
     public static class SMACMStatusExtensions

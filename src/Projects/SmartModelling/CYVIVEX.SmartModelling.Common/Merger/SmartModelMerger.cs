@@ -7,6 +7,7 @@ using CYVIVEX.SmartModelling.Common.Interfaces;
 using CYVIVEX.SmartModelling.Common.Models;
 using CYVIVEX.SmartModelling.Common.Merger.SpecialType;
 using CYVIVEX.SmartModelling.Common.SmartModels;
+using Delta = CYVIVEX.SmartModelling.Common.SmartModels.Delta;
 
 namespace CYVIVEX.SmartModelling.Common.Merger
 {
@@ -280,6 +281,13 @@ namespace CYVIVEX.SmartModelling.Common.Merger
             }
         }
 
+        public T MergeModelIfSameIdentifier<T>(T majorModel, T minorModel,
+                                               MergeArguments mergeArgs, bool forceAddMinor, bool forceAddMajor)
+            where T : SMObject
+        {
+            return (T)MergeModelIfSameIdentifier((SMObject)majorModel, (SMObject)minorModel, mergeArgs, forceAddMinor, forceAddMajor);
+        }
+
         public void MergeChange(SMObject changedModel, Situation target,
             bool removeDeleted = false, bool removeMinorOnlyModels = false, bool removeMajorOnlyModels = false,
             bool isShallowClone = false,
@@ -339,12 +347,12 @@ namespace CYVIVEX.SmartModelling.Common.Merger
             target.Deleted = result.Deleted;
         }
 
-        public SMObject Clone(SMObject model, bool removeDeleted = false, bool shallow = false)
+        public SMObject Clone(SMObject model, bool removeDeleted = false, bool isShallowClone = false)
         {
             Situation tempSituation = new Situation ();
             CommonAccess.SmartModelMerger.MergeChange (model, tempSituation,
-                removeDeleted: removeDeleted, removeMinorOnlyModels: true, removeMajorOnlyModels: shallow,
-                isShallowClone: shallow, detailsMergeMode: MergeMode.MAJOR_ONLY);
+                removeDeleted: removeDeleted, removeMinorOnlyModels: true, removeMajorOnlyModels: isShallowClone,
+                isShallowClone: isShallowClone, detailsMergeMode: MergeMode.MAJOR_ONLY);
             SMObject clone = tempSituation.AllModels.Find (x => x.UBIKID == model.UBIKID);
 
             if (clone != null) {

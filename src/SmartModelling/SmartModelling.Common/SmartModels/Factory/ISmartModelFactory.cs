@@ -72,7 +72,7 @@ namespace CYVIVEX.SmartModelling.Common.Factory
         SMScopedMetaProperty CreateScopedMetaPropertySmartModel(RelationData instance, SMMetaProperty scopedModel, SMScopedMetaClass smc);
         SMScopedQuery CreateScopedQuerySmartModel(QueryScope scope, SMQuery scopedModel);
         SMScopedQueryItem CreateScopedQueryItemSmartModel(RelationData instance, SMQueryItem scopedModel, SMScopedQuery scope);
-        SMWorkflow CreateWorkflowSmartModel(Kernel.Workflow workflow);
+        SMWorkflow CreateWorkflowSmartModel(CYVIVEX.Kernel.Workflow workflow);
         SMRelation CreateRelationSmartModel(Relationship relation, SMMetaClass leftTarget = null, SMMetaClass rightTarget = null);
         SMRelationInstance CreateRelationInstanceSmartModel(RelationData relationInstance, SMInstance leftInstance = null, SMInstance rightInstance = null, SMRelation relation=null);
 

@@ -178,7 +178,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
             MetaClass typeMetaClass;
             environment.TryGetCustomizedSystemObject<MetaClass>(SystemObjects.OID_Types, out typeMetaClass);
 
-            var classifications = new SMCollection<SMClassification>(smartModel.Classifications, asWeak: true);
+            var classifications = new SMCollection<SMClassification>(smartModel.Classifications, useSoftEqualsOnAddOrRemove: true);
             foreach (var iface in instance.ClassificationInterfaces)
             {
                 var c = classifications.Find(item => iface.Name.Equals(item.Name));
@@ -212,7 +212,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
             Relationship mpRel = null;
             environment.TryGetCustomizedSystemObject<Relationship>(SystemObjects.OID_Types_Properties, out mpRel);
 
-            var metaProperties = new SMCollection<SMMetaClass2MetaProperty>(smartModel.MetaProperties, asWeak: true);
+            var metaProperties = new SMCollection<SMMetaClass2MetaProperty>(smartModel.MetaProperties, useSoftEqualsOnAddOrRemove: true);
             foreach(var mp in instance.MetaProperties)
             {
                 var m = mp;
