@@ -175,6 +175,7 @@ namespace CYVIVEX.SmartModelling.Common.Factory
         {
             var smWorkflow = new SMWorkflow();
             SetCommonFields(uid, nameSpace, name, description, smWorkflow);
+            smWorkflow.XAML = xaml;
             return smWorkflow;
         }
 
