@@ -126,6 +126,12 @@ namespace CYVIVEX.SmartModelling.Common.Models
             copy.OrderID = OrderID;
             copy.UnitItem = UnitItem;
             copy.SelectiveList = SelectiveList;
+            copy.MultiLanguage = MultiLanguage;
+            copy.IndexCount = IndexCount;
+            copy.FormatString = FormatString;
+            copy.StringLen = StringLen;
+            copy.ReferenceUID = ReferenceUID;
+            copy.ReferenceName = ReferenceName;
 
             return copy;
         }

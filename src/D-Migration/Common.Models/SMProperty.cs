@@ -21,19 +21,11 @@ namespace CYVIVEX.SmartModelling.Common.Models
         {
             get
             {
-                return m_indexValues.Count > 0 ? m_indexValues[0] : null;
+                return m_propertyValue;
             }
             set
             {
-                if (m_indexValues.Count > 0)
-                {
-                    m_indexValues.RemoveAt(0);
-                    m_indexValues.Insert(0, value);
-                }
-                else
-                {
-                    m_indexValues.Add(value);
-                }
+                m_propertyValue = value;
             }
         }
 
@@ -43,29 +35,14 @@ namespace CYVIVEX.SmartModelling.Common.Models
             get
             {
                 if (m_indexValues == null) m_indexValues = new List<object>();
-                if (m_indexValues.Count > 1)
-                {
-                    return m_indexValues.GetRange(1, m_indexValues.Count - 1);
-                }
-                else
-                {
-                    return new List<object>();
-                }
+                return m_indexValues;
             }
             set
             {
                 if (m_indexValues == null) m_indexValues = new List<object>();
                 if (value != null)
                 {
-                    if (m_indexValues.Count > 1)
-                    {
-                        m_indexValues.RemoveRange(1, m_indexValues.Count - 1);
-                    }
-                    else if (m_indexValues.Count == 0)
-                    {
-                        m_indexValues.Add(null);
-                    }
-                    m_indexValues.AddRange(value);
+                    m_indexValues = new List<object>(value);
                 }
             }
         }
@@ -164,6 +141,7 @@ namespace CYVIVEX.SmartModelling.Common.Models
 
         #endregion
 
+        private object m_propertyValue;
         private List<object> m_indexValues = new List<object>();
     }
 }

@@ -48,7 +48,7 @@ namespace CYVIVEX.SmartModelling.Common.Models.ACM
         public SMScopedQueryItem ScopeQueryItem(SMQueryItem data)
         {
             SMScopedQueryItem sqi = null;
-            sqi = CommonAccess.SmartModelFactory.CreateScopedQueryItemSmartModel(data);
+            sqi = CommonAccess.SmartModelFactory.CreateScopedQueryItemSmartModel(data, this);
 
             if (!this.ScopedQueryItems.Contains(sqi))
                 this.ScopedQueryItems.Add(sqi);

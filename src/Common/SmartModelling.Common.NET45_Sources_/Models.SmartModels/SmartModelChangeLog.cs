@@ -187,6 +187,7 @@ namespace CYVIVEX.SmartModelling.Common.SmartModels
                     chm.Clear();
                 }
                 changeMap.Clear();
+                removedModels.Clear();
             }
         }
 

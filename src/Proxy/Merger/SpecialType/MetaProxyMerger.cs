@@ -16,7 +16,7 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
                     referenceModel.Name,
                     referenceModel.Description,
                     referenceModel.ExternalID,
-                    referenceModel.TargetMetaClass);
+                    null);
         }
 
         protected override void MergeDependencies(

@@ -48,6 +48,8 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
                 resultingModel.ReadOnly = majorModel.ReadOnly;
                 resultingModel.DataType = majorModel.DataType;
                 resultingModel.MultiLanguage = majorModel.MultiLanguage;
+                resultingModel.OrderID = majorModel.OrderID;
+                resultingModel.IndexCount = majorModel.IndexCount;
             }
             else if (minorModel != null && (mergeArgs.DetailsMergeMode == MergeMode.MINOR_ONLY || majorModel == null))
             {
@@ -59,6 +61,8 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
                 resultingModel.ReadOnly = minorModel.ReadOnly;
                 resultingModel.DataType = minorModel.DataType;
                 resultingModel.MultiLanguage = minorModel.MultiLanguage;
+                resultingModel.OrderID = minorModel.OrderID;
+                resultingModel.IndexCount = minorModel.IndexCount;
             }
             else
             {
@@ -72,6 +76,8 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
                     resultingModel.ReadOnly = majorModel?.ReadOnly ?? minorModel?.ReadOnly ?? false;
                     resultingModel.DataType = majorModel?.DataType ?? minorModel?.DataType;
                     resultingModel.MultiLanguage = majorModel?.MultiLanguage ?? minorModel?.MultiLanguage ?? false;
+                    resultingModel.OrderID = majorModel?.OrderID ?? minorModel?.OrderID ?? 0;
+                    resultingModel.IndexCount = majorModel?.IndexCount ?? minorModel?.IndexCount ?? 0;
                 }
                 else if (mergeArgs.DetailsMergeMode == MergeMode.MERGE_PREFERRING_MINOR)
                 {
@@ -83,6 +89,8 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
                     resultingModel.ReadOnly = minorModel?.ReadOnly ?? majorModel?.ReadOnly ?? false;
                     resultingModel.DataType = minorModel?.DataType ?? majorModel?.DataType;
                     resultingModel.MultiLanguage = minorModel?.MultiLanguage ?? majorModel?.MultiLanguage ?? false;
+                    resultingModel.OrderID = minorModel?.OrderID ?? majorModel?.OrderID ?? 0;
+                    resultingModel.IndexCount = minorModel?.IndexCount ?? majorModel?.IndexCount ?? 0;
                 }
             }
 
