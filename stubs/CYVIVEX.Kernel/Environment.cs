@@ -301,7 +301,7 @@ namespace CYVIVEX.Kernel
 
         private MetaClass SystemClass(MetaClass metaClass, string name, Type runtimeType, MetaClass inheritance, params SystemObjects[] ids)
         {
-            var mc = new SystemDesignMetaClass();
+            MetaClass mc = metaClass.RuntimeType == typeof(MetaProxy) ? new MetaProxy() : new SystemDesignMetaClass();
             mc.Initialize(this, metaClass, Guid.NewGuid());
             mc.RuntimeType = runtimeType;
             mc.Inheritance = inheritance;

@@ -37,13 +37,14 @@ namespace CYVIVEX.SmartModelling.Common.Provider
             foreach (MetaClass derivate in instance.Derivates())
             {
                 SMClassification smderivate = CommonAccess.SmartModelFactory.CreateClassificationSmartModel(derivate, result);
+                result.Derivates.Add(smderivate);
             }
         }
 
         protected void LoadMetaProperties(Relationship mpRel, MetaClass instance, SMClassification result)
         {
             result.MetaProperties.Clear();
-            foreach (MetaProperty mp in instance.AllMetaProperties)
+            foreach (MetaProperty mp in instance.MetaProperties)
             {
                 RelationData mpData = instance.GetRelationDataObject(mpRel, mp);
                 SMMetaProperty smMetaProperty = CommonAccess.SmartModelFactory.CreateMetaPropertySmartModel(mp);

@@ -170,7 +170,8 @@ namespace CYVIVEX.SmartModelling.Common.Provider
         }
         protected void SaveCode(SMMetaClass smartModel, MetaClass instance)
         {
-            SmartModelerSnippetProvider.SetClassCode(instance, smartModel.Code);
+            if (smartModel.Code != null)
+                SmartModelerSnippetProvider.SetClassCode(instance, smartModel.Code);
         }
 
         protected void SaveClassifications(CYVIVEXEnvironment environment, SMMetaClass smartModel, MetaClass instance)

@@ -40,7 +40,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
                 }
                 SMMetaProxy metaProxy = CommonAccess.SmartModelFactory.CreateMetaProxySmartModel(owner, target);
                 List<ProxyPropertyImportInformation> information = owner.FullProxyImportInformation(true);
-                ProxyPropertyImportInformation filtered = information.Find(i => i.TargetPropertyname == descriptor.CYVIVEXPropertyName);
+                ProxyPropertyImportInformation filtered = information.Find(i => i.MetaProperty.UID == instance.Child.UID);
 
                 result = CommonAccess.SmartModelFactory.CreateMetaProxyPropertySmartModel(filtered, instance, metaProxy);
             }
