@@ -9,7 +9,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
     {
         protected override QueryItem Find(CYVIVEXEnvironment environment, SMQueryItem sm)
         {
-            return this.FindQueryItem(environment, sm.UBIKID, null);
+            return this.FindQueryItem(environment, sm.UBIKID, sm.Name);
         }
 
         protected override SMQueryItem Load(CYVIVEXEnvironment environment, SMQueryItem descriptor, QueryItem instance)

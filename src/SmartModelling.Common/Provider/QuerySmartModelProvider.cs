@@ -26,6 +26,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
             foreach (QueryItem child in items)
             {
                 SMQueryItem smqi = CommonAccess.SmartModelFactory.CreateQueryItemSmartModel(child, result);
+                result.QueryItems.Add(smqi);
             }
             return result;
         }
