@@ -179,17 +179,17 @@ namespace CYVIVEX.Content.ACM
             set { SetLinkedObject(QUERYINSTANCE, value); }
         }
 
-        /// <summary>
-        /// The meta properties the scope can show: those of the query's filter class.
-        /// </summary>
-        public IEnumerable<MetaProperty> EvaluateBaseMetaPropertyCollection()
-        {
-            return QueryInstance?.FilterClass?.AllMetaProperties ?? new List<MetaProperty>();
-        }
-
         public IEnumerable<MetaProperty> MetaProperties()
         {
             return RelatesTo(SystemObjects.scopedQuery2MetaProperty).OfType<MetaProperty>().ToList();
+        }
+
+        /// <summary>
+        /// The meta properties the scope is evaluated on: those scoped on it.
+        /// </summary>
+        public IEnumerable<MetaProperty> EvaluateBaseMetaPropertyCollection()
+        {
+            return MetaProperties();
         }
     }
 

@@ -108,7 +108,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
                 ctx = FindContext(environment, smartModel.Context.UBIKID, smartModel.Context.Name);
                 if (ctx == null)
                 {
-                    CreateContext(environment, smartModel.Context.UBIKID, smartModel.Context.Name, smartModel.Context.Namespace);
+                    ctx = CreateContext(environment, smartModel.Context.UBIKID, smartModel.Context.Name, smartModel.Context.Namespace);
                 }
             }
 

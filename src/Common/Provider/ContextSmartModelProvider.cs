@@ -160,9 +160,13 @@ namespace CYVIVEX.SmartModelling.Common.Provider
                     if (!smCtx.AllScopes.Contains(smScope))
                         smCtx.AllScopes.Add(smScope);
                 }
-                else if (contextScope is QueryScope)
+                else if (contextScope is QueryScope && ((QueryScope)contextScope).QueryInstance != null)
                 {
-                    // what do we do with a QueryScope and an ACM ?
+                    SMQuery smQuery = CommonAccess.SmartModelFactory.CreateQuerySmartModel(((QueryScope)contextScope).QueryInstance);
+                    SMScopedQuery smScope = CommonAccess.SmartModelFactory.CreateScopedQuerySmartModel(contextScope as QueryScope, smQuery);
+                    smScope.Context = smCtx;
+                    if (!smCtx.AllScopes.Contains(smScope))
+                        smCtx.AllScopes.Add(smScope);
                 }
             }
         }
@@ -631,7 +635,13 @@ namespace CYVIVEX.SmartModelling.Common.Provider
                 }
                 else if (iscope is SMScopedQuery)
                 {
+                    QueryScope acmQueryScope = FindQueryScope(environment, iscope.UBIKID, iscope.Name);
 
+                    if (acmQueryScope != null)
+                    {
+                        ctx.AddRelation(rel_ctx_scope, acmQueryScope);
+                        acmQueryScope.Save();
+                    }
                 }
             }
         }

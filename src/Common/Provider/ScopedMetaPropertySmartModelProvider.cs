@@ -22,7 +22,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
         protected override RelationData Find(CYVIVEXEnvironment environment, SMScopedMetaProperty sm)
         {
             var metaClassScopeSM = sm.MetaClassScope?.SMObject;
-            var cmcs = FindMetaClassScope(environment, metaClassScopeSM?.UBIKID, sm.MetaClassScope?.Name, metaClassScopeSM?.Name);
+            var cmcs = FindMetaClassScope(environment, sm.MetaClassScope?.UBIKID, sm.MetaClassScope?.Name, metaClassScopeSM?.Name);
 
             if(cmcs == null) return null;
 

@@ -127,7 +127,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
             //Write values
             this.WriteSystemPropertyValue(instance, SystemStrings.smPriority, smartModel.Priority);
             this.WriteSystemPropertyValue(instance, SystemStrings.sortOrder, smartModel.OrderID);
-            this.WriteSystemPropertyValue(instance, SystemStrings.isSaveable, store);
+            this.WriteSystemPropertyValue(instance, SystemStrings.isReadOnly, store ? LockStatus.READ_ONLY : LockStatus.NOT_LOCKED);
 
             //Write visibility property
             this.WriteSystemPropertyValue(instance, SystemStrings.visibility, visibility);

@@ -45,6 +45,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
 
                 RelationData relData = instance.GetRelationDataObject(rel, mp);
                 SMScopedQueryItem scopedQueryItemSM = CommonAccess.SmartModelFactory.CreateScopedQueryItemSmartModel(relData, queryItemSM, result);
+                result.ScopedQueryItems.Add(scopedQueryItemSM);
             }
 
             return result;
