@@ -39,29 +39,8 @@ namespace CYVIVEX.SmartModelling.Common.Models
             if (other is SMMetaClass2MetaProperty)
             {
                 SMMetaClass2MetaProperty m2p = (SMMetaClass2MetaProperty)other;
-                if (MetaClass == null)
-                {
-                    if (m2p.MetaClass != null)
-                    {
-                        return false;
-                    }
-                }
-                else if (!MetaClass.SoftEquals(m2p.MetaClass))
-                {
-                    return false;
-                }
-                if (MetaProperty == null)
-                {
-                    if (m2p.MetaProperty != null)
-                    {
-                        return false;
-                    }
-                }
-                else if (!MetaProperty.SoftEquals(m2p.MetaProperty))
-                {
-                    return false;
-                }
-                return true;
+                return AreSoftEqual(MetaClass, m2p.MetaClass)
+                    && AreSoftEqual(MetaProperty, m2p.MetaProperty);
             }
             return false;
         }

@@ -33,29 +33,8 @@ namespace CYVIVEX.SmartModelling.Common.Models
             if (other is SMRelation)
             {
                 SMRelation relation = (SMRelation)other;
-                if (LeftTargetMetaClass == null)
-                {
-                    if (relation.LeftTargetMetaClass != null)
-                    {
-                        return false;
-                    }
-                }
-                else if (!LeftTargetMetaClass.SoftEquals(relation.LeftTargetMetaClass))
-                {
-                    return false;
-                }
-                if (RightTargetMetaClass == null)
-                {
-                    if (relation.RightTargetMetaClass != null)
-                    {
-                        return false;
-                    }
-                }
-                else if (!RightTargetMetaClass.SoftEquals(relation.RightTargetMetaClass))
-                {
-                    return false;
-                }
-                return true;
+                return AreSoftEqual(LeftTargetMetaClass, relation.LeftTargetMetaClass)
+                    && AreSoftEqual(RightTargetMetaClass, relation.RightTargetMetaClass);
             }
             return false;
         }

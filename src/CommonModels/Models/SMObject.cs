@@ -282,6 +282,14 @@ namespace CYVIVEX.SmartModelling.Common.Models
             return keys;
         }
 
+        /// <summary>
+        /// True if both models are null or soft equal; for the references a model's soft equality depends on.
+        /// </summary>
+        protected static bool AreSoftEqual(SMObject model, SMObject other)
+        {
+            return model == null ? other == null : model.SoftEquals(other);
+        }
+
         private object GetUIDKey(Guid uid)
         {
             return Tuple.Create(GetType(), uid);

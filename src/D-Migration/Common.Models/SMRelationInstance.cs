@@ -38,40 +38,9 @@ namespace CYVIVEX.SmartModelling.Common.Models
             if (other is SMRelationInstance)
             {
                 SMRelationInstance ri = (SMRelationInstance)other;
-                if (Relation == null)
-                {
-                    if (ri.Relation != null)
-                    {
-                        return false;
-                    }
-                }
-                else if (!Relation.SoftEquals(ri.Relation))
-                {
-                    return false;
-                }
-                if (LeftInstance == null)
-                {
-                    if (ri.LeftInstance != null)
-                    {
-                        return false;
-                    }
-                }
-                else if (!LeftInstance.SoftEquals(ri.LeftInstance))
-                {
-                    return false;
-                }
-                if (RightInstance == null)
-                {
-                    if (ri.RightInstance != null)
-                    {
-                        return false;
-                    }
-                }
-                else if (!RightInstance.SoftEquals(ri.RightInstance))
-                {
-                    return false;
-                }
-                return true;
+                return AreSoftEqual(Relation, ri.Relation)
+                    && AreSoftEqual(LeftInstance, ri.LeftInstance)
+                    && AreSoftEqual(RightInstance, ri.RightInstance);
             }
             return false;
         }
