@@ -440,7 +440,7 @@ namespace CYVIVEX.SmartModelling.Common.Factory
             var unit = metaProperty.UnitItem;
             if (unit != null)
             {
-                var siunit = CommonAccess.SmartModelFactory.CreateUnitBaseSmartModel(unit.SIUnit);
+                var siunit = unit.SIUnit == null ? null : CommonAccess.SmartModelFactory.CreateUnitBaseSmartModel(unit.SIUnit);
                 var unitItem = CommonAccess.SmartModelFactory.CreateUnitItemSmartModel(metaProperty.UnitItem, siunit);
                 smMetaProp.UnitItem = unitItem;
             }

@@ -197,6 +197,14 @@ namespace CYVIVEX.SmartModelling.Common.Tests
             Assert.Equal(new[] { "Pump", "Site" }, updated.AllScopes.Select(s => s.Name).OrderBy(n => n));
             Assert.Empty(updated.InfraQueries);
             Assert.Equal(new[] { "Pumps" }, updated.AllConnections.Select(c => c.Name));
+
+            // a connection without a name is found again on the next persist
+            var unnamed = F.CreateScopedConnectionSmartModel(Guid.NewGuid(), "Plant", null, null, pump, motor, ctx);
+            unnamed.UsesRelation = true;
+            loaded.AllConnections.Add(unnamed);
+            Persist(loaded);
+            Persist(loaded);
+            Assert.Equal(2, Load(ctx).AllConnections.Count);
         }
 
         [Fact]

@@ -1,10 +1,13 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using CYVIVEX.Kernel;
 using CYVIVEX.SmartModelling.Common;
 using CYVIVEX.SmartModelling.Common.Factory;
 using CYVIVEX.SmartModelling.Common.Interfaces;
 using CYVIVEX.SmartModelling.Common.Models;
+using CYVIVEX.SmartModelling.Common.Models.Code;
 using CYVIVEX.SmartModelling.Common.Models.Enum;
 using CYVIVEX.SmartModelling.Common.SmartModels.Models.Proxy;
 using Xunit;
@@ -159,6 +162,8 @@ namespace CYVIVEX.SmartModelling.Common.Tests
             Assert.Equal(new[] { "Large=L", "Small=S" }, loaded.SelectiveItems.Select(i => i.Name + "=" + i.Value).OrderBy(s => s));
             Assert.All(loaded.SelectiveItems, i => Assert.Same(loaded, i.SelectiveList));
             Assert.Equal(("Large", "Sizes"), (loadedLarge.Name, loadedLarge.SelectiveList.Name));
+            // an item without a list is created on its own
+            Assert.NotNull(provider.Persist(F.CreateSelectiveItemSmartModel(Guid.NewGuid(), "Plant", "Loose", null, "X")));
         }
 
         [Fact]
@@ -177,6 +182,13 @@ namespace CYVIVEX.SmartModelling.Common.Tests
             var item = loaded.UnitItems.Single(i => i.Name == "Millimetre");
             Assert.Equal((0.001, 0.5, "mm"), (item.Factor, item.Offset, item.Symbol));
             Assert.Same(loaded, item.UnitBase);
+
+            // a unit item without a unit, used by a meta property, loads with it
+            var each = F.CreateUnitItemSmartModel(Guid.NewGuid(), "Plant", "Each", null, 1, 0, "ea");
+            var count = MetaProperty("Count");
+            count.UnitItem = each;
+            PersistAll(each, count);
+            Assert.Null(((SMMetaProperty)provider.Load(count)).UnitItem.UnitBase);
         }
 
         [Fact]
@@ -241,6 +253,14 @@ namespace CYVIVEX.SmartModelling.Common.Tests
             var reloaded = (SMMetaClass)provider.Load(MetaClassDescriptor(pump.UBIKID, "Pump"));
             Assert.Equal("public int Answer() { return 42; }", reloaded.Code.CustomCodeList.Single().CustomCode);
             Assert.Equal("return \"Pump\";", reloaded.Code.MethodCodeList.First().CustomCode);
+            // a snippet sent as a data contract stays unchanged when its custom code is its default code
+            var unchanged = reloaded.Code.EventCodeList.First();
+            unchanged.CustomCode = unchanged.DefaultCode;
+            var serializer = new DataContractSerializer(typeof(SMCodeSnippetEvent));
+            var stream = new MemoryStream();
+            serializer.WriteObject(stream, unchanged);
+            stream.Position = 0;
+            Assert.False(((SMCodeSnippetEvent)serializer.ReadObject(stream)).IsOverridden);
 
             // a model without code (Code not loaded) that persists its dependencies leaves the kernel's code as it is
             var withoutCode = MetaClassDescriptor(pump.UBIKID, "Pump");

@@ -188,7 +188,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
                     SMMetaClass smRootMC = CommonAccess.SmartModelFactory.CreateMetaClassSmartModel(rootObj.MetaClass);
                     SMInstance smRootInst = CommonAccess.SmartModelFactory.CreateInstanceSmartModel(rootObj, smRootMC);
 
-                    SMScopedInstance smScopedInstance = CommonAccess.SmartModelFactory.CreateScopedInstanceSmartModel(smRootInst, (SMScopedMetaClass)iSMScope);
+                    SMScopedInstance smScopedInstance = CommonAccess.SmartModelFactory.CreateScopedInstanceSmartModel(smRootInst, iSMScope as SMScopedMetaClass);
 
                     if (smCtx.RootObjects.FindSoftEquivalent(smScopedInstance) == null)
                         smCtx.RootObjects.Add(smScopedInstance);
@@ -469,8 +469,8 @@ namespace CYVIVEX.SmartModelling.Common.Provider
             RelationViewItem matchingActualRelItem = null;
             foreach (RelationViewItem relItem in relItems)
             {
-                if (relItem.UID.Equals(smVi.UBIKID)
-                    || (relItem.Name.Equals(smVi.Name))
+                if ((relItem.UID.Equals(smVi.UBIKID)
+                    || (relItem.Name != null && relItem.Name.Equals(smVi.Name)))
                     && child.Equals(relItem.TargetMetaClass()))
                     return relItem;
                 else if (child.Equals(relItem.TargetMetaClass()))

@@ -390,7 +390,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
         protected Reference FindReference(CYVIVEXEnvironment environment, Guid? targetMcUid, string targetMcName)
         {
             MetaClass targetMC = FindMetaClass(environment, targetMcUid, targetMcName);
-            if (targetMcUid.HasValue)
+            if (targetMC != null)
             {
                 var col = Reference.ReferencesToMetaClass(environment, targetMC, false);
                 return col.FirstOrDefault();

@@ -8,7 +8,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
     {
         protected override SelectiveItem Find(CYVIVEXEnvironment environment, SMSelectiveItem sm)
         {
-            return FindSelectiveItem(environment, sm.SelectiveList.UBIKID, sm.SelectiveList.Name, sm.Value);
+            return FindSelectiveItem(environment, sm.SelectiveList?.UBIKID, sm.SelectiveList?.Name, sm.Value);
         }
         protected override SMSelectiveItem Load(CYVIVEXEnvironment environment, SMSelectiveItem descriptor, SelectiveItem instance)
         {
@@ -35,14 +35,17 @@ namespace CYVIVEX.SmartModelling.Common.Provider
                 Relationship r_propertyHasList;
                 environment.TryGetCustomizedSystemObject(SystemObjects.R_SelectiveListHasItems, out r_propertyHasList);
                 
-                SelectiveList selectiveList = FindSelectiveList(environment, sm.SelectiveList.UBIKID, sm.SelectiveList.Name);
-                if (selectiveList == null)
+                if (sm.SelectiveList != null)
                 {
-                    selectiveList = CreateSelectiveList(environment, sm.SelectiveList.Name, sm.SelectiveList.Namespace);
-                    selectiveList.Type = (int)sm.SelectiveList.DataType.CYVIVEXValue;
+                    SelectiveList selectiveList = FindSelectiveList(environment, sm.SelectiveList.UBIKID, sm.SelectiveList.Name);
+                    if (selectiveList == null)
+                    {
+                        selectiveList = CreateSelectiveList(environment, sm.SelectiveList.Name, sm.SelectiveList.Namespace);
+                        selectiveList.Type = (int)sm.SelectiveList.DataType.CYVIVEXValue;
+                    }
+                    selectiveList.AddRelation(r_propertyHasList, instance);
+                    selectiveList.Save();
                 }
-                selectiveList.AddRelation(r_propertyHasList, instance);
-                selectiveList.Save();
                 instance.Value = sm.Value;
             }
             return instance;

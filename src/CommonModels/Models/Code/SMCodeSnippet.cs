@@ -30,6 +30,7 @@ namespace CYVIVEX.SmartModelling.Common.Models.Code
             set
             {
                 m_defaultCode = value;
+                CustomCode = m_customCode;
             }
         }
 

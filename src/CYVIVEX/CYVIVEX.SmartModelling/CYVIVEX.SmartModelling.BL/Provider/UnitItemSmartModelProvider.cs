@@ -13,9 +13,9 @@ namespace CYVIVEX.SmartModelling.Common.Provider
         {
             SMUnit unitBase = null;
 
-            Unit siBase = FindUnit(environment, instance.SIUnit.UID, instance.SIUnit.Name);
+            Unit siBase = FindUnit(environment, instance.SIUnit?.UID, instance.SIUnit?.Name);
 
-            unitBase = CommonAccess.SmartModelFactory.CreateUnitBaseSmartModel(siBase);
+            unitBase = siBase == null ? null : CommonAccess.SmartModelFactory.CreateUnitBaseSmartModel(siBase);
 
             SMUnitItem sm = CommonAccess.SmartModelFactory.CreateUnitItemSmartModel(instance, unitBase);
             sm.Factor = instance.SIFactor;

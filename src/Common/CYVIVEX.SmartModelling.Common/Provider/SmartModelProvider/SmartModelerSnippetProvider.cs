@@ -40,7 +40,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
                         classCode.EventCodeList.Add(codeSnippetEvent);
                 }
             }
-            catch(Exception e) {   }
+            catch(Exception e) { return null; }
 
             try
             {
@@ -57,7 +57,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
                         classCode.MethodCodeList.Add(codeSnippetMethod);
                 }
             }
-            catch (Exception e) { }
+            catch (Exception e) { return null; }
 
             try
             {
@@ -86,7 +86,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
                         classCode.PropertyCodeList.Add(codeSnippetProperty);
                 }
             }
-            catch (Exception e) { }
+            catch (Exception e) { return null; }
 
             try
             {
@@ -99,7 +99,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
                 if (!classCode.CustomCodeList.Contains(codeSnippetCustom))
                     classCode.CustomCodeList.Add(codeSnippetCustom);
             }
-            catch (Exception e) { }
+            catch (Exception e) { return null; }
 
             return classCode;
         }
