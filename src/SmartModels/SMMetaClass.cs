@@ -384,12 +384,12 @@ namespace CYVIVEX.SmartModelling.Common.Models
 
                 var allMetaProperties = AllMetaProperties();
                 var other = allMetaProperties.Find(m => m.MetaProperty != null && m.MetaProperty.Name == m2p.MetaProperty.Name);
-                if (other != null && other.Deleted )
+                if (other != null && other.Deleted && !other.IsInherited)
                 {
                     other.Deleted = false;
                     return true;
                 }
-                else if (other == null)
+                else if (other == null || other.Deleted)
                 {
                     m_metaProperties.Add(m2p);
                     return true;

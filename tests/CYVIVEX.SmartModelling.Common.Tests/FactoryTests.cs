@@ -97,6 +97,11 @@ namespace CYVIVEX.SmartModelling.Common.Tests
             var copy = (SMMetaClass)equipment.Copy();
             Assert.NotEqual(equipment.UBIKID, copy.UBIKID);
             Assert.Same(copy, Assert.Single(copy.MetaProperties).MetaClass);
+
+            // a meta property deleted in the parent is added to the class itself again
+            copied.Deleted = true;
+            Assert.True(pump.AddCopyOfMetaProperty(tag));
+            Assert.Equal("TAG", Assert.Single(pump.MetaProperties).MetaProperty.Name);
         }
 
         [Fact]

@@ -43,6 +43,9 @@ namespace CYVIVEX.SmartModelling.Common.Tests
             Assert.True(collection.Remove(factory.CreateMetaClassSmartModel(Guid.NewGuid(), "Plant", "Pump", null)));
             Assert.Null(collection.FindFirstSoftEquivalent("Pump"));
             Assert.False(plain.Remove(factory.CreateMetaClassSmartModel(Guid.NewGuid(), "Plant", "Pump", null)));
+            // a copy matches as the original does: without soft equality both soft-equal models stay
+            plain.Add(factory.CreateMetaClassSmartModel(Guid.NewGuid(), "Plant", "Pump", null));
+            Assert.Equal(2, plain.ThreadsafeCopy().Count);
         }
 
         [Fact]

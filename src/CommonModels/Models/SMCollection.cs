@@ -62,7 +62,7 @@ namespace CYVIVEX.SmartModelling.Common.Models
         {
             lock (this)
             {
-                return new SMCollection<T>(this, true);
+                return new SMCollection<T>(this, UseSoftEqualsOnAddOrRemove);
             }
         }
 
@@ -172,130 +172,136 @@ namespace CYVIVEX.SmartModelling.Common.Models
 
         public T FindSoftEquivalent(T model)
         {
-            if (model != null)
+            lock (this)
             {
-                if (Models.ContainsKey(model.ModelId))
+                if (model != null)
                 {
-                    return Models[model.ModelId];
-                }
-
-                var keysEssential = GetEssentialSoftEqualsKeys(model);
-                var keysOptimistic = GetOptimisticSoftEqualsKeys(model);
-
-                var models = FindBySoftEqualKeys(keysEssential, keysOptimistic);
-
-                if (models != null)
-                {
-                    foreach (var m in models)
+                    if (Models.ContainsKey(model.ModelId))
                     {
-                        if (m.SoftEquals(model))
+                        return Models[model.ModelId];
+                    }
+
+                    var keysEssential = GetEssentialSoftEqualsKeys(model);
+                    var keysOptimistic = GetOptimisticSoftEqualsKeys(model);
+
+                    var models = FindBySoftEqualKeys(keysEssential, keysOptimistic);
+
+                    if (models != null)
+                    {
+                        foreach (var m in models)
                         {
-                            return m;
+                            if (m.SoftEquals(model))
+                            {
+                                return m;
+                            }
                         }
                     }
                 }
+                return default(T);
             }
-            return default(T);
         }
 
         protected HashSet<T> FindBySoftEqualKeys(List<object> essential, List<object> optimistic = null, List<object> niceToHave = null)
         {
-            HashSet<T> result = null;
-            HashSet<T> candidates = null;
-            HashSet<T> optimisticResult = null;
-            HashSet<T> niceToHaveResult = null;
-            // find optimistically
-            if (optimistic != null)
+            lock (this)
             {
-                foreach (var k in optimistic)
+                HashSet<T> result = null;
+                HashSet<T> candidates = null;
+                HashSet<T> optimisticResult = null;
+                HashSet<T> niceToHaveResult = null;
+                // find optimistically
+                if (optimistic != null)
                 {
-                    ISet<T> keysForOptimistik = null;
-                    if (SoftEqualsMap.ContainsKey(k))
+                    foreach (var k in optimistic)
                     {
-                        keysForOptimistik = SoftEqualsMap[k];
-                    }
-
-                    if (keysForOptimistik != null && keysForOptimistik.Count > 0)
-                    {
-                        if (optimisticResult == null)
+                        ISet<T> keysForOptimistik = null;
+                        if (SoftEqualsMap.ContainsKey(k))
                         {
-                            optimisticResult = new HashSet<T>(keysForOptimistik);
+                            keysForOptimistik = SoftEqualsMap[k];
+                        }
+
+                        if (keysForOptimistik != null && keysForOptimistik.Count > 0)
+                        {
+                            if (optimisticResult == null)
+                            {
+                                optimisticResult = new HashSet<T>(keysForOptimistik);
+                            }
+                            else
+                            {
+                                optimisticResult.UnionWith(keysForOptimistik);
+                            }
+                        }
+
+                    }
+                    if (optimisticResult != null && optimisticResult.Count > 0)
+                    {
+                        candidates = optimisticResult;
+                    }
+                }
+                // find essentially
+                if (candidates == null && essential != null)
+                {
+                    foreach (var k in essential)
+                    {
+                        ISet<T> keysForEssential = null;
+                        if (SoftEqualsMap.ContainsKey(k))
+                        {
+                            keysForEssential = SoftEqualsMap[k];
+                        }
+
+                        if (keysForEssential != null && keysForEssential.Count > 0)
+                        {
+                            if (candidates == null)
+                            {
+                                candidates = new HashSet<T>(keysForEssential);
+                            }
+                            else
+                            {
+                                candidates.IntersectWith(keysForEssential);
+                                if (candidates.Count == 0) return null;
+                            }
                         }
                         else
                         {
-                            optimisticResult.UnionWith(keysForOptimistik);
+                            return null;
                         }
                     }
+                }
 
-                }
-                if (optimisticResult != null && optimisticResult.Count > 0)
+                // make all candidates essential hits to be no optimistic candidates
+                result = candidates ?? new HashSet<T>();
+
+                // potentially add nice to haveifs
+                if (niceToHave != null)
                 {
-                    candidates = optimisticResult;
+                    foreach (var k in niceToHave)
+                    {
+                        ISet<T> keysForNiceToHave = null;
+                        if (SoftEqualsMap.ContainsKey(k))
+                        {
+                            keysForNiceToHave = SoftEqualsMap[k];
+                        }
+
+                        if (keysForNiceToHave != null && keysForNiceToHave.Count > 0)
+                        {
+                            if (niceToHaveResult == null)
+                            {
+                                niceToHaveResult = new HashSet<T>(keysForNiceToHave);
+                            }
+                            else
+                            {
+                                niceToHaveResult.UnionWith(keysForNiceToHave);
+                            }
+                        }
+                    }
+                    if (niceToHaveResult != null)
+                    {
+                        result.UnionWith(niceToHaveResult);
+                    }
                 }
+
+                return result;
             }
-            // find essentially
-            if (candidates == null && essential != null)
-            {
-                foreach (var k in essential)
-                {
-                    ISet<T> keysForEssential = null;
-                    if (SoftEqualsMap.ContainsKey(k))
-                    {
-                        keysForEssential = SoftEqualsMap[k];
-                    }
-
-                    if (keysForEssential != null && keysForEssential.Count > 0)
-                    {
-                        if (candidates == null)
-                        {
-                            candidates = new HashSet<T>(keysForEssential);
-                        }
-                        else
-                        {
-                            candidates.IntersectWith(keysForEssential);
-                            if (candidates.Count == 0) return null;
-                        }
-                    }
-                    else
-                    {
-                        return null;
-                    }
-                }
-            }
-
-            // make all candidates essential hits to be no optimistic candidates
-            result = candidates ?? new HashSet<T>();
-
-            // potentially add nice to haveifs
-            if (niceToHave != null)
-            {
-                foreach (var k in niceToHave)
-                {
-                    ISet<T> keysForNiceToHave = null;
-                    if (SoftEqualsMap.ContainsKey(k))
-                    {
-                        keysForNiceToHave = SoftEqualsMap[k];
-                    }
-
-                    if (keysForNiceToHave != null && keysForNiceToHave.Count > 0)
-                    {
-                        if (niceToHaveResult == null)
-                        {
-                            niceToHaveResult = new HashSet<T>(keysForNiceToHave);
-                        }
-                        else
-                        {
-                            niceToHaveResult.UnionWith(keysForNiceToHave);
-                        }
-                    }
-                }
-                if (niceToHaveResult != null)
-                {
-                    result.UnionWith(niceToHaveResult);
-                }
-            }
-
-            return result;
         }
 
         protected virtual void AddOrReplaceIfNecessary(T item)
@@ -529,17 +535,20 @@ namespace CYVIVEX.SmartModelling.Common.Models
 
         public virtual bool Remove(T item)
         {
-            T modelToBeRemoved;
-            if (UseSoftEqualsOnAddOrRemove)
+            lock (this)
             {
-                modelToBeRemoved = FindSoftEquivalent(item);
-            }
-            else
-            {
-                Models.TryGetValue(item.ModelId, out modelToBeRemoved);
-            }
+                T modelToBeRemoved;
+                if (UseSoftEqualsOnAddOrRemove)
+                {
+                    modelToBeRemoved = FindSoftEquivalent(item);
+                }
+                else
+                {
+                    Models.TryGetValue(item.ModelId, out modelToBeRemoved);
+                }
 
-            return InternalRemove(modelToBeRemoved);
+                return InternalRemove(modelToBeRemoved);
+            }
         }
 
         protected virtual bool InternalRemove(T existing)

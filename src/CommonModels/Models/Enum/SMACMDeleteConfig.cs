@@ -29,5 +29,10 @@ namespace CYVIVEX.SmartModelling.Common.Models.Enum
 
             return false;
         }
+
+        public override int GetHashCode()
+        {
+            return Value;
+        }
     }
 }

@@ -41,6 +41,11 @@ namespace CYVIVEX.SmartModelling.Common.Models.Enum
             return false;
         }
 
+        public override int GetHashCode()
+        {
+            return CYVIVEXValue.GetHashCode();
+        }
+
         public override string ToString()
         {
             return Description;
