@@ -132,27 +132,27 @@ namespace CYVIVEX.SmartModelling.Common.Merger
             else if (x is SMMetaProxyProperty && y is SMMetaProxyProperty)
             {
                 //Find their metaproxy and do the same
-                SMMetaProxy mcx = ((SMMetaProxyProperty)x).MetaProxy;
-                SMMetaProxy mcy = ((SMMetaProxyProperty)y).MetaProxy;
+                SMMetaProxy ppx = ((SMMetaProxyProperty)x).MetaProxy;
+                SMMetaProxy ppy = ((SMMetaProxyProperty)y).MetaProxy;
 
                 //Don't compare if it's the same
-                if (mcx != null && mcy != null && !mcx.SoftEquals(mcy))
+                if (ppx != null && ppy != null && !ppx.SoftEquals(ppy))
                 {
                     //Check inheritance prerequisites
-                    while (mcx.Parent != null)
+                    while (ppx.Parent != null)
                     {
-                        mcx = mcx.Parent;
-                        if (mcx.SoftEquals(mcy))
+                        ppx = ppx.Parent;
+                        if (ppx.SoftEquals(ppy))
                         {
                             return 1;
                         }
                     }
 
-                    mcx = ((SMMetaProxyProperty)x).MetaProxy;
-                    while (mcy.Parent != null)
+                    ppx = ((SMMetaProxyProperty)x).MetaProxy;
+                    while (ppy.Parent != null)
                     {
-                        mcy = mcy.Parent;
-                        if (mcy.SoftEquals(mcx))
+                        ppy = ppy.Parent;
+                        if (ppy.SoftEquals(ppx))
                         {
                             return -1;
                         }

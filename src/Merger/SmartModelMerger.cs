@@ -112,11 +112,11 @@ namespace CYVIVEX.SmartModelling.Common.Merger
             removeThisModel |= mergeArgs.RemoveMinorOnlyModels && majorModel == null && !forceAddMinor;
 
             if(!removeThisModel) {
-                T merger = majorModel != null ? majorModel : minorModel;
-                if(merger != null) {
-                    resultingModel = (T)(object)FindEquivalent((SMObject)(object)merger, mergeArgs.ResultingModels);
+                T modelForMerge = majorModel != null ? majorModel : minorModel;
+                if(modelForMerge != null) {
+                    resultingModel = (T)(object)FindEquivalent((SMObject)(object)modelForMerge, mergeArgs.ResultingModels);
                     if(resultingModel == null) {
-                        resultingModel = (T)(object)FindEquivalent((SMObject)(object)merger, mergeArgs.RemovedModels);
+                        resultingModel = (T)(object)FindEquivalent((SMObject)(object)modelForMerge, mergeArgs.RemovedModels);
                         if(resultingModel == null) // Only proceed if no Model equal to one of existing and Deleted Models is found.
 			            {
 			                resultingModel = MergeDetails(majorModel, minorModel, mergeArgs);

@@ -7,7 +7,7 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
     {
         protected override SMClassification CreateResultingModel(SMClassification referenceModel)
         {
-            SMClassification resultingModel = CommonAccess.SmartModelFactory.CreateClassificationSmartModel(referenceModel.UBIKID, referenceModel.Namespace, referenceModel.Name, referenceModel.Description, (SMClassification)null);
+            SMClassification resultingModel = CommonAccess.SmartModelFactory.CreateClassificationSmartModel(referenceModel.UBIKID, referenceModel.Namespace, referenceModel.Name, referenceModel.Description, null);
             return resultingModel;
         }
 

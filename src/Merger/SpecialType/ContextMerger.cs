@@ -32,7 +32,7 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
                 majorInfraObjects = majorModel.InfrastructureObjects;
             }
 
-            SMCollection<SMScopedConnection> minorSelectiveLinks = null;
+            SMCollection<SMScopedConnection> minorConnections = null;
             SMCollection<ISMContextScope> minorAllScopes = null;
             SMCollection<ISMContextScope> minorRootScopes = null;
             SMCollection<SMQuery> minorRootQueries = null;
@@ -42,7 +42,7 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
 
             if (minorModel != null)
             {
-                minorSelectiveLinks = minorModel.AllConnections;
+                minorConnections = minorModel.AllConnections;
                 minorAllScopes = minorModel.AllScopes;
                 minorRootScopes = minorModel.RootScopes;
                 minorRootQueries = minorModel.RootQueries;
@@ -51,7 +51,7 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
                 minorInfraObjects = minorModel.InfrastructureObjects;
             }
 
-            SMCollection<SMScopedConnection> allConnections = merger.MergeLists(majorConnections, minorSelectiveLinks, mergeArgs, forceAddMinor, forceAddMajor);
+            SMCollection<SMScopedConnection> allConnections = merger.MergeLists(majorConnections, minorConnections, mergeArgs, forceAddMinor, forceAddMajor);
 
             foreach (SMScopedConnection allConnection in allConnections)
             {

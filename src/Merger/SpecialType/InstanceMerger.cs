@@ -9,7 +9,7 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
         #region implemented abstract members of SpecialTypeMerger
         protected override SMInstance CreateResultingModel (SMInstance referenceModel)
 		{
-			SMMetaClass referenceMetaClass = (SMMetaClass)referenceModel.MetaClass;
+			SMMetaClass referenceMetaClass = referenceModel.MetaClass;
 			return CommonAccess.SmartModelFactory.CreateInstanceSmartModelWithoutProperties (
 				referenceModel.UBIKID, referenceModel.Namespace, referenceModel.Name,
 				referenceModel.Description, referenceMetaClass);
@@ -34,7 +34,7 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
             			
 			if(majorMetaClass != null || minorMetaClass != null) {
 				SMMetaClass metaClass = 
-					(SMMetaClass)merger.MergeModelIfSameIdentifier (majorMetaClass, minorMetaClass, mergeArgs, true, true);
+					merger.MergeModelIfSameIdentifier (majorMetaClass, minorMetaClass, mergeArgs, true, true);
 				resultingModel.MetaClass = metaClass;
             }
             SMCollection<SMProperty> properties = merger.MergeLists <SMProperty> (majorProperties, minorProperties, mergeArgs, forceAddMinor, forceAddMajor);

@@ -16,7 +16,7 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
                     referenceModel.Namespace,
                     referenceModel.Name,
                     referenceModel.Description,
-                    (SMMetaClass)null);
+                    null);
             return resultingModel;
         }
 

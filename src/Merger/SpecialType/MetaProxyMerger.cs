@@ -86,7 +86,7 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
 
             //-----------------------------------
 
-            SMMetaProxy propertyMetaProxy = (SMMetaProxy)merger
+            SMMetaProxy parentMetaProxy = (SMMetaProxy)merger
                 .MergeModelIfSameIdentifier(
                     parentMajor,
                     parentMinor,
@@ -94,7 +94,7 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
                     forceAddMinor,
                     forceAddMajor);
 
-            resultingModel.Parent = propertyMetaProxy;
+            resultingModel.Parent = parentMetaProxy;
 
             //-----------------------------------
 

@@ -92,7 +92,7 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
             }
 
             //-----------------------------------
-            SMMetaProxy metaProxy = (SMMetaProxy)merger
+            SMMetaProxy metaProxy = merger
                 .MergeModelIfSameIdentifier(
                     majorMetaProxy, 
                     minorMetaProxy, 
@@ -104,7 +104,7 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
 
 
             //-----------------------------------
-            SMMetaProxy targetMetaProxy = (SMMetaProxy)merger
+            SMMetaProxy targetMetaProxy = merger
                 .MergeModelIfSameIdentifier(
                     majorReferenceTargetMetaProxy,
                     minorReferenceTargetMetaProxy,

@@ -44,7 +44,7 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
             List<Object> indexValuesMinor = null;
             List<Object> indexValuesMajor = null;
 
-            object propertyValueMajor = null;
+            object propertyValueMerged = null;
 
             List<Object> indexValuesMerged = null;
 
@@ -69,7 +69,7 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
 
             if (metaPropertyMajor != null || metaPropertyMinor != null)
             {
-                SMMetaProperty mergedMetaPreoperty = (SMMetaProperty)merger
+                SMMetaProperty mergedMetaProperty = merger
                     .MergeModelIfSameIdentifier(
                         metaPropertyMajor, 
                         metaPropertyMinor, 
@@ -77,12 +77,12 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
                         true,
                         true);
 
-                resultingModel.MetaProperty = mergedMetaPreoperty;
+                resultingModel.MetaProperty = mergedMetaProperty;
             }
             
             if(instanceMajor != null || instanceMinor != null)
             {
-                SMInstance mergedInstance = (SMInstance)merger
+                SMInstance mergedInstance = merger
                     .MergeModelIfSameIdentifier(
                         instanceMajor,
                         instanceMinor,
@@ -107,7 +107,7 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
                             mergeArgs,
                             forceAddMinor,
                             forceAddMajor);
-                    propertyValueMajor = mergedPropertyValue;
+                    propertyValueMerged = mergedPropertyValue;
                 }
                 catch (Exception)
                 {
@@ -201,7 +201,7 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
             //Merge proxy succeeded; assign values.
             else
             {
-                resultingModel.PropertyValue = propertyValueMajor;
+                resultingModel.PropertyValue = propertyValueMerged;
                 resultingModel.IndexValues = indexValuesMerged;
             }
 

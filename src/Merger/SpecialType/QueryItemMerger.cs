@@ -7,21 +7,21 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
         SpecialTypeMerger<SMQueryItem>
     {        
         //-------------------------------------------------------------------
-        protected override SMQueryItem CreateResultingModel(SMQueryItem r)
+        protected override SMQueryItem CreateResultingModel(SMQueryItem referenceModel)
         {
             SMQueryItem queryItem = CommonAccess.SmartModelFactory
                 .CreateQueryItemSmartModel(
-                    r.UBIKID,
-                    r.Namespace,
-                    r.Name,
-                    r.Description,
-                    r.Operator,
-                    r.Link == "AND",
-                    r.FilterValue,
-                    r.OrderID,
+                    referenceModel.UBIKID,
+                    referenceModel.Namespace,
+                    referenceModel.Name,
+                    referenceModel.Description,
+                    referenceModel.Operator,
+                    referenceModel.Link == "AND",
+                    referenceModel.FilterValue,
+                    referenceModel.OrderID,
                     null);
 
-            queryItem.Query = r.Query;
+            queryItem.Query = referenceModel.Query;
 
             return queryItem;
         }
@@ -57,7 +57,7 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
 
             if (queryMajor != null || queryMinor != null)
             {
-                queryResulting = (SMQuery) merger.MergeModelIfSameIdentifier(
+                queryResulting = merger.MergeModelIfSameIdentifier(
                         queryMajor, queryMinor, mergeArgs, forceAddMinor, forceAddMajor);
             }
 

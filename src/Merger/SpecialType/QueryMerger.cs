@@ -55,7 +55,7 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
 
             if (filterClassMajor != null || filterClassMinor != null)
             {
-                SMMetaClass mergedFilterClass = (SMMetaClass)merger
+                SMMetaClass mergedFilterClass = merger
                     .MergeModelIfSameIdentifier(
                         filterClassMajor,
                         filterClassMinor,

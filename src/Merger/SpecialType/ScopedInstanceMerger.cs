@@ -24,17 +24,17 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
             // Merge Dependencies
             if (majorSMObject != null || minorSMObject != null)
             {
-                Models.SMInstance MergeResult = merger.MergeModelIfSameIdentifier(majorSMObject, minorSMObject, mergeArgs, forceAddMinor, forceAddMajor);
-                resultingModel.SMObject = MergeResult;
+                Models.SMInstance mergedSMObject = merger.MergeModelIfSameIdentifier(majorSMObject, minorSMObject, mergeArgs, forceAddMinor, forceAddMajor);
+                resultingModel.SMObject = mergedSMObject;
             }
             if (majorMetaClassScope != null || minorMetaClassScope != null)
             {
-                Models.ACM.SMScopedMetaClass MergeResult = merger.MergeModelIfSameIdentifier(majorMetaClassScope, minorMetaClassScope, mergeArgs, forceAddMinor, forceAddMajor);
-                resultingModel.MetaClassScope = MergeResult;
+                Models.ACM.SMScopedMetaClass mergedMetaClassScope = merger.MergeModelIfSameIdentifier(majorMetaClassScope, minorMetaClassScope, mergeArgs, forceAddMinor, forceAddMajor);
+                resultingModel.MetaClassScope = mergedMetaClassScope;
             }
 
-            Models.SMCollection<SMScopedInstance> mergeResult = merger.MergeLists(majorChildren, minorChildren, mergeArgs, forceAddMinor, forceAddMajor);
-            resultingModel.Children = mergeResult;
+            Models.SMCollection<SMScopedInstance> mergedChildren = merger.MergeLists(majorChildren, minorChildren, mergeArgs, forceAddMinor, forceAddMajor);
+            resultingModel.Children = mergedChildren;
         }
         #endregion
     }

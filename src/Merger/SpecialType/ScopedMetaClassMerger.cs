@@ -59,7 +59,7 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
 				resultingModel.DeleteConfig = (minorModel?.DeleteConfig ?? majorModel?.DeleteConfig);
 				resultingModel.CreationAllowed = (minorModel?.CreationAllowed ?? majorModel?.CreationAllowed ?? false);
 			}
-			resultingModel.Context = (SMContext)merger.MergeModelIfSameIdentifier(oMajorContext, oMinorContext, mergeArgs, true, true);
+			resultingModel.Context = merger.MergeModelIfSameIdentifier(oMajorContext, oMinorContext, mergeArgs, true, true);
 			resultingModel.SMObject = (SMMetaClass)merger.MergeModelIfSameIdentifier(oMajorSMClass, oMinorSMClass, mergeArgs, true, true);
 			SMCollection<SMScopedMetaProperty> tmpScopedProperties = merger.MergeLists<SMScopedMetaProperty>(oMajorScopedProps, oMinorScopedProps, mergeArgs, forceAddMinor, forceAddMajor);
 			List<SMScopedMetaProperty> lstSortScopedMetaProps = new List<SMScopedMetaProperty>(tmpScopedProperties);

@@ -34,13 +34,13 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
 
             if (majorSMObject != null || minorSMObject != null)
             {
-                Models.SMObject dummy = merger.MergeModelIfSameIdentifier(majorSMObject, minorSMObject, mergeArgs, true, true);              
-                resultingModel.SMObject = (Models.SMQueryItem)dummy;
+                Models.SMObject mergedQueryItem = merger.MergeModelIfSameIdentifier(majorSMObject, minorSMObject, mergeArgs, true, true);              
+                resultingModel.SMObject = (Models.SMQueryItem)mergedQueryItem;
             }
             if (majorScopedQuery != null || minorScopedQuery!= null)
             {
-                Models.SMObject dummy = merger.MergeModelIfSameIdentifier(majorScopedQuery, minorScopedQuery, mergeArgs, true, true);
-                resultingModel.QueryScope = (Models.ACM.SMScopedQuery)dummy;
+                Models.SMObject mergedScopedQuery = merger.MergeModelIfSameIdentifier(majorScopedQuery, minorScopedQuery, mergeArgs, true, true);
+                resultingModel.QueryScope = (Models.ACM.SMScopedQuery)mergedScopedQuery;
             }
 
             // merge detail fields (status, priority, etc.

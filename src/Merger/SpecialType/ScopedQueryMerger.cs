@@ -31,12 +31,12 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
             resultingModel.SMObject = (Models.SMQuery)merger.MergeModelIfSameIdentifier(majorSMObject, minorSMObject, mergeArgs, true, true);
             Models.SMCollection<Models.ACM.SMScopedQueryItem> mergeResult = merger.MergeLists(majorScopedQueryItems, minorScopedQueryItems, mergeArgs, forceAddMinor, forceAddMajor);
 
-            List<Models.ACM.SMScopedQueryItem> s = new List<Models.ACM.SMScopedQueryItem>(mergeResult);
+            List<Models.ACM.SMScopedQueryItem> sortedScopedQueryItems = new List<Models.ACM.SMScopedQueryItem>(mergeResult);
 
-            s.Sort(new SMScopedQueryItemComparer());
+            sortedScopedQueryItems.Sort(new SMScopedQueryItemComparer());
 
             int order = 0;
-            foreach(Models.ACM.SMScopedQueryItem item in s)
+            foreach(Models.ACM.SMScopedQueryItem item in sortedScopedQueryItems)
             {
                 item.OrderID = order;
                 item.QueryScope = resultingModel;
@@ -45,7 +45,7 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
 
             resultingModel.ScopedQueryItems = mergeResult;
 
-            s.Clear();
+            sortedScopedQueryItems.Clear();
         }
         #endregion
     }

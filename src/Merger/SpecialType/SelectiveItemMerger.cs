@@ -15,7 +15,7 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
             if (minorModel != null) minorSelectiveList = minorModel.SelectiveList;
 
             // Merge Dependencies
-            resultingModel.SelectiveList = (SMSelectiveList)merger.MergeModelIfSameIdentifier(majorSelectiveList, minorSelectiveList, mergeArgs, true, true);
+            resultingModel.SelectiveList = merger.MergeModelIfSameIdentifier(majorSelectiveList, minorSelectiveList, mergeArgs, true, true);
 
             // merge detail fields
             // full or partial result merge

@@ -7,19 +7,19 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
     {
         protected override void MergeDependencies(SMSelectiveList resultingModel, SmartModelMerger merger, SMSelectiveList majorModel, SMSelectiveList minorModel, MergeArguments mergeArgs, bool forceAddMajor, bool forceAddMinor)
         {
-            SMCollection<SMSelectiveItem> majorLinks = null;
+            SMCollection<SMSelectiveItem> majorSelectiveItems = null;
             if (majorModel != null)
             {
-                majorLinks = majorModel.SelectiveItems;
+                majorSelectiveItems = majorModel.SelectiveItems;
             }
 
-            SMCollection<SMSelectiveItem> minorLinks = null;
+            SMCollection<SMSelectiveItem> minorSelectiveItems = null;
             if (minorModel != null)
             {
-                minorLinks = minorModel.SelectiveItems;
+                minorSelectiveItems = minorModel.SelectiveItems;
             }
 
-            SMCollection<SMSelectiveItem> selectiveItems = merger.MergeLists(majorLinks, minorLinks, mergeArgs, forceAddMinor, forceAddMajor);
+            SMCollection<SMSelectiveItem> selectiveItems = merger.MergeLists(majorSelectiveItems, minorSelectiveItems, mergeArgs, forceAddMinor, forceAddMajor);
             foreach (SMSelectiveItem selectiveItem in selectiveItems)
             {
                 selectiveItem.SelectiveList = resultingModel;

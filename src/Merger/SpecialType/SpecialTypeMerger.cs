@@ -25,11 +25,7 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
 
 		public T MergeDetails(SmartModelMerger merger, T majorModel, T minorModel, MergeArguments mergeArgs)
 		{
-			CancellationToken? cancellationToken = mergeArgs.CancellationToken;
-			if (cancellationToken.HasValue)
-			{
-				cancellationToken.GetValueOrDefault().ThrowIfCancellationRequested();
-			}
+			mergeArgs.CancellationToken?.ThrowIfCancellationRequested();
 			T resultingModel = null;
 			T modelForMerge = null;
 			bool majorHasEquivalent = true;
@@ -46,11 +42,7 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
 			}
 			if (majorModel != null)
 			{
-				cancellationToken = mergeArgs.CancellationToken;
-				if (cancellationToken.HasValue)
-				{
-					cancellationToken.GetValueOrDefault().ThrowIfCancellationRequested();
-				}
+				mergeArgs.CancellationToken?.ThrowIfCancellationRequested();
 				bool useMajor = true;
 				if (majorHasEquivalent)
 				{
@@ -75,11 +67,7 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
 			}
 			if (minorModel != null)
 			{
-				cancellationToken = mergeArgs.CancellationToken;
-				if (cancellationToken.HasValue)
-				{
-					cancellationToken.GetValueOrDefault().ThrowIfCancellationRequested();
-				}
+				mergeArgs.CancellationToken?.ThrowIfCancellationRequested();
 				if (minorHasEquivalent)
 				{
 					T minorCounterpart = (T)mergeArgs.AllMinorModels.FindSoftEquivalent(minorModel);
@@ -101,11 +89,7 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
 			{
 				resultingModel = CreateResultingModel(modelForMerge);
 			}
-			cancellationToken = mergeArgs.CancellationToken;
-			if (cancellationToken.HasValue)
-			{
-				cancellationToken.GetValueOrDefault().ThrowIfCancellationRequested();
-			}
+			mergeArgs.CancellationToken?.ThrowIfCancellationRequested();
 			if (majorModel != null && (mergeArgs.DetailsMergeMode == MergeMode.MAJOR_ONLY || minorModel == null))
 			{
 				if (resultingModel != majorModel)
@@ -140,12 +124,12 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
 					resultingModel.Namespace = minorModel.Namespace;
 					resultingModel.Deleted = minorModel.Deleted;
 					resultingModel.GradeOfSpecification = (mergeArgs.IsShallowClone ? GradeOfSpecification.DESCRIPTOR_SPECIFIED : minorModel.GradeOfSpecification);
-					Dictionary<string, string> descriptionsByLanguage2 = new Dictionary<string, string>();
-					foreach (string culture2 in minorModel.DescriptionsByLanguage.Keys)
+					Dictionary<string, string> descriptionsByLanguage = new Dictionary<string, string>();
+					foreach (string culture in minorModel.DescriptionsByLanguage.Keys)
 					{
-						descriptionsByLanguage2.Add(culture2, minorModel.DescriptionsByLanguage[culture2]);
+						descriptionsByLanguage.Add(culture, minorModel.DescriptionsByLanguage[culture]);
 					}
-					resultingModel.DescriptionsByLanguage = descriptionsByLanguage2;
+					resultingModel.DescriptionsByLanguage = descriptionsByLanguage;
 				}
 			}
 			else if (mergeArgs.DetailsMergeMode == MergeMode.MERGE_PREFERRING_MAJOR)
@@ -169,31 +153,31 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
 				resultingModel.Description = (majorModel?.Description ?? minorModel?.Description);
 				resultingModel.Namespace = (majorModel?.Namespace ?? minorModel?.Namespace);
 				resultingModel.Deleted = (majorModel?.Deleted ?? minorModel?.Deleted ?? false);
-				resultingModel.GradeOfSpecification = ((!mergeArgs.IsShallowClone) ? (majorModel?.GradeOfSpecification ?? minorModel?.GradeOfSpecification ?? default(GradeOfSpecification)) : default(GradeOfSpecification));
-				Dictionary<string, string> descriptionsByLanguage3 = new Dictionary<string, string>();
+				resultingModel.GradeOfSpecification = ((!mergeArgs.IsShallowClone) ? (majorModel?.GradeOfSpecification ?? minorModel?.GradeOfSpecification ?? GradeOfSpecification.DESCRIPTOR_SPECIFIED) : GradeOfSpecification.DESCRIPTOR_SPECIFIED);
+				Dictionary<string, string> descriptionsByLanguage = new Dictionary<string, string>();
 				if (majorModel != null)
 				{
-					foreach (string culture3 in majorModel.DescriptionsByLanguage.Keys)
+					foreach (string culture in majorModel.DescriptionsByLanguage.Keys)
 					{
-						descriptionsByLanguage3.Add(culture3, majorModel.DescriptionsByLanguage[culture3]);
+						descriptionsByLanguage.Add(culture, majorModel.DescriptionsByLanguage[culture]);
 					}
 				}
 				if (minorModel != null)
 				{
-					foreach (string culture4 in minorModel.DescriptionsByLanguage.Keys)
+					foreach (string culture in minorModel.DescriptionsByLanguage.Keys)
 					{
-						string minorDescription = minorModel.DescriptionsByLanguage[culture4];
-						if (!descriptionsByLanguage3.ContainsKey(culture4))
+						string minorDescription = minorModel.DescriptionsByLanguage[culture];
+						if (!descriptionsByLanguage.ContainsKey(culture))
 						{
-							descriptionsByLanguage3.Add(culture4, minorDescription);
+							descriptionsByLanguage.Add(culture, minorDescription);
 						}
-						else if (!string.IsNullOrWhiteSpace(minorDescription) && string.IsNullOrWhiteSpace(descriptionsByLanguage3[culture4]))
+						else if (!string.IsNullOrWhiteSpace(minorDescription) && string.IsNullOrWhiteSpace(descriptionsByLanguage[culture]))
 						{
-							descriptionsByLanguage3[culture4] = minorDescription;
+							descriptionsByLanguage[culture] = minorDescription;
 						}
 					}
 				}
-				resultingModel.DescriptionsByLanguage = descriptionsByLanguage3;
+				resultingModel.DescriptionsByLanguage = descriptionsByLanguage;
 			}
 			else if (mergeArgs.DetailsMergeMode == MergeMode.MERGE_PREFERRING_MINOR)
 			{
@@ -216,37 +200,33 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
 				resultingModel.Description = (minorModel?.Description ?? majorModel?.Description);
 				resultingModel.Namespace = (minorModel?.Namespace ?? majorModel?.Namespace);
 				resultingModel.Deleted = (minorModel?.Deleted ?? majorModel?.Deleted ?? false);
-				resultingModel.GradeOfSpecification = ((!mergeArgs.IsShallowClone) ? (minorModel?.GradeOfSpecification ?? majorModel?.GradeOfSpecification ?? default(GradeOfSpecification)) : default(GradeOfSpecification));
-				Dictionary<string, string> descriptionsByLanguage4 = new Dictionary<string, string>();
+				resultingModel.GradeOfSpecification = ((!mergeArgs.IsShallowClone) ? (minorModel?.GradeOfSpecification ?? majorModel?.GradeOfSpecification ?? GradeOfSpecification.DESCRIPTOR_SPECIFIED) : GradeOfSpecification.DESCRIPTOR_SPECIFIED);
+				Dictionary<string, string> descriptionsByLanguage = new Dictionary<string, string>();
 				if (minorModel != null)
 				{
-					foreach (string culture5 in minorModel.DescriptionsByLanguage.Keys)
+					foreach (string culture in minorModel.DescriptionsByLanguage.Keys)
 					{
-						descriptionsByLanguage4.Add(culture5, minorModel.DescriptionsByLanguage[culture5]);
+						descriptionsByLanguage.Add(culture, minorModel.DescriptionsByLanguage[culture]);
 					}
 				}
 				if (majorModel != null)
 				{
-					foreach (string culture6 in majorModel.DescriptionsByLanguage.Keys)
+					foreach (string culture in majorModel.DescriptionsByLanguage.Keys)
 					{
-						string majorDescription = majorModel.DescriptionsByLanguage[culture6];
-						if (!descriptionsByLanguage4.ContainsKey(culture6))
+						string majorDescription = majorModel.DescriptionsByLanguage[culture];
+						if (!descriptionsByLanguage.ContainsKey(culture))
 						{
-							descriptionsByLanguage4.Add(culture6, majorDescription);
+							descriptionsByLanguage.Add(culture, majorDescription);
 						}
-						else if (!string.IsNullOrWhiteSpace(majorDescription) && string.IsNullOrWhiteSpace(descriptionsByLanguage4[culture6]))
+						else if (!string.IsNullOrWhiteSpace(majorDescription) && string.IsNullOrWhiteSpace(descriptionsByLanguage[culture]))
 						{
-							descriptionsByLanguage4[culture6] = majorDescription;
+							descriptionsByLanguage[culture] = majorDescription;
 						}
 					}
 				}
-				resultingModel.DescriptionsByLanguage = descriptionsByLanguage4;
+				resultingModel.DescriptionsByLanguage = descriptionsByLanguage;
 			}
-			cancellationToken = mergeArgs.CancellationToken;
-			if (cancellationToken.HasValue)
-			{
-				cancellationToken.GetValueOrDefault().ThrowIfCancellationRequested();
-			}
+			mergeArgs.CancellationToken?.ThrowIfCancellationRequested();
 			if ((mergeArgs.RemoveDeleted && resultingModel.Deleted) || mergeArgs.ToRemoveExtra.FindSoftEquivalent(modelForMerge) != null)
 			{
 				mergeArgs.RemovedModels.Add(resultingModel);

@@ -15,7 +15,7 @@ namespace CYVIVEX.SmartModelling.Common.Merger.SpecialType
             if (minorModel != null) minorUnitBase = minorModel.UnitBase;
 
             // Merge Dependencies
-            SMUnit unitBaseMerge = (SMUnit)merger.MergeModelIfSameIdentifier(majorUnitBase, minorUnitBase, mergeArgs, true, true);
+            SMUnit unitBaseMerge = merger.MergeModelIfSameIdentifier(majorUnitBase, minorUnitBase, mergeArgs, true, true);
             resultingModel.UnitBase = unitBaseMerge;
 
             // merge detail fields
