@@ -42,15 +42,15 @@ namespace CYVIVEX.SmartModelling.Common.Provider
         {
             SMCollection<SMContext> smctxlist = new SMCollection<SMContext>(smartModel.Contexts,true);
 
-            Relationship ctxList;
-            environment.TryGetCustomizedSystemObject(SystemObjects.RELATIONSHIP_APPLICATIONCONTEXT2COMMONCONTEXTLISTSOURCE, out ctxList);
+            Relationship contextsRelation;
+            environment.TryGetCustomizedSystemObject(SystemObjects.RELATIONSHIP_APPLICATIONCONTEXT2COMMONCONTEXTLISTSOURCE, out contextsRelation);
 
             foreach (Context kernelCtx in instance.Contexts())
             {
                 SMContext smCtx = smctxlist.Find(m => m.Name.Equals(kernelCtx.Name));
                 if (smCtx == null)
                 {
-                    instance.RemoveRelation(ctxList, kernelCtx);                    
+                    instance.RemoveRelation(contextsRelation, kernelCtx);                    
                 }
                 else
                 {
@@ -63,7 +63,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
             {
                 Context ctx = FindContext(environment, sm.UBIKID, sm.Name);
                 if (ctx != null)
-                    instance.AddRelation(ctxList, ctx);
+                    instance.AddRelation(contextsRelation, ctx);
             }
         }
     }

@@ -92,8 +92,8 @@ namespace CYVIVEX.SmartModelling.Common.Provider
 
         protected void SaveMetaProperties(CYVIVEXEnvironment environment, SMMetaClass smartModel, MetaClass instance)
         {
-            MetaClass mpList;
-            environment.TryGetCustomizedSystemObject(SystemObjects.CLASS_METAPROPERTY, out mpList);
+            MetaClass metaPropertyMC;
+            environment.TryGetCustomizedSystemObject(SystemObjects.CLASS_METAPROPERTY, out metaPropertyMC);
 
             Relationship mpRel = null;
             environment.TryGetCustomizedSystemObject(SystemObjects.RELATIONSHIP_METACLASS2METAPROPERTIES, out mpRel);

@@ -42,10 +42,10 @@ namespace CYVIVEX.SmartModelling.Common.Provider
 
         protected void LoadRootQueries(CYVIVEXEnvironment environment, SMContext smCtx, View view)
         {
-            Relationship rel_db_rel = null;
-            environment.TryGetCustomizedSystemObject<Relationship>(SystemObjects.MC___RELATION__RIGIDVIEW_ROOTQUERY_QUERY, out rel_db_rel);
+            Relationship rel_rigidview_query = null;
+            environment.TryGetCustomizedSystemObject<Relationship>(SystemObjects.MC___RELATION__RIGIDVIEW_ROOTQUERY_QUERY, out rel_rigidview_query);
 
-            CYVIVEXClassList<RelationalObject> related = view.RelatesTo(rel_db_rel);
+            CYVIVEXClassList<RelationalObject> related = view.RelatesTo(rel_rigidview_query);
 
             smCtx.RootQueries.Clear();
             foreach (RelationalObject rel_obj in related)
@@ -199,8 +199,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
 
         protected override Context Create(CYVIVEXEnvironment environment, SMContext sm)
         {
-            Context ctx = CreateContext(environment, sm.UBIKID, sm.Name, sm.Namespace);
-            return ctx;
+            return CreateContext(environment, sm.UBIKID, sm.Name, sm.Namespace);
         }
 
         protected void SaveAllConnections(CYVIVEXEnvironment environment, SMContext smCtx, Context ctx)
@@ -293,12 +292,12 @@ namespace CYVIVEX.SmartModelling.Common.Provider
 
                         if (rel != null)
                         {
-                            MetaClass rvi;
-                            environment.TryGetCustomizedSystemObject<MetaClass>(SystemObjects.MC___METACLASS__RELATIONVIEWITEM, out rvi);
+                            MetaClass relationViewItemMC;
+                            environment.TryGetCustomizedSystemObject<MetaClass>(SystemObjects.MC___METACLASS__RELATIONVIEWITEM, out relationViewItemMC);
                             RelationViewItem viRelation = FindRelationViewItem(environment, childConnection, view);
                             if (viRelation == null)
                             {
-                                viRelation = (RelationViewItem)rvi.CreateNewInstance();
+                                viRelation = (RelationViewItem)relationViewItemMC.CreateNewInstance();
                                 viRelation.DefinedMetaClass = parent;
                                 viRelation.EvaluateRelationReverse = false;
                                 viRelation.Relationship = rel;
@@ -441,11 +440,11 @@ namespace CYVIVEX.SmartModelling.Common.Provider
 
             if (rel_outgoing == null)
             {
-                MetaClass edt;
-                environment.TryGetCustomizedSystemObject<MetaClass>(SystemObjects.MC___RELATION, out edt);
-                if (edt != null)
+                MetaClass relationMC;
+                environment.TryGetCustomizedSystemObject<MetaClass>(SystemObjects.MC___RELATION, out relationMC);
+                if (relationMC != null)
                 {
-                    rel_outgoing = (Relationship)edt.CreateNewInstance();
+                    rel_outgoing = (Relationship)relationMC.CreateNewInstance();
                     rel_outgoing.Name = relationName;
                     rel_outgoing.Namespace = "GENERATED";
                     rel_outgoing.SetLinkedObject(SystemStrings.LINKOBJ___RELATION__TARGETTYPELEFT, mc);
@@ -833,15 +832,15 @@ namespace CYVIVEX.SmartModelling.Common.Provider
         {
             base.SaveDetails(environment, instance, smartModel);
 
-            string viewToBeFoundOrName = smartModel.ViewName;
-            if (viewToBeFoundOrName == null)
-                viewToBeFoundOrName = "VIEW_GENERATED";
+            string viewName = smartModel.ViewName;
+            if (viewName == null)
+                viewName = "VIEW_GENERATED";
 
-            View viewToBeSaved = FindView(environment, new Guid?(), viewToBeFoundOrName);
+            View viewToBeSaved = FindView(environment, new Guid?(), viewName);
 
             if (viewToBeSaved == null)
             {
-                viewToBeSaved = CreateView(environment, new Guid?(), viewToBeFoundOrName, "GENERATED");
+                viewToBeSaved = CreateView(environment, new Guid?(), viewName, "GENERATED");
                 viewToBeSaved.Save();
             }
 

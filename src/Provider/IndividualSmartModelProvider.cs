@@ -59,7 +59,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
 
         public BaseClass FindCYVIVEXObject(CYVIVEXEnvironment environment, SMObject sm)
         {
-            return (BaseClass)FindInstance(environment, (TModel)sm);
+            return FindInstance(environment, (TModel)sm);
         }
 
         public virtual bool IsRelevant(SMObject model)
@@ -88,7 +88,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
             SMObject result = null;
             if (instance != null && !instance.IsDeleted)
             {
-                result = (SMObject)Load(environment, (TModel)descriptor, instance);
+                result = Load(environment, (TModel)descriptor, instance);
                 if (result != null)
                 {
                     LoadDefaultProperties(environment, instance, result);
@@ -913,15 +913,15 @@ namespace CYVIVEX.SmartModelling.Common.Provider
         {
             MetaClass mc;
             environment.TryGetCustomizedSystemObject(SystemObjects.WORKFLOW, out mc);
-            Workflow provider = (Workflow)mc.CreateNewInstance(uid);
-            provider.Name = name;
-            provider.Namespace = ns;
-            return provider;
+            Workflow workflow = (Workflow)mc.CreateNewInstance(uid);
+            workflow.Name = name;
+            workflow.Namespace = ns;
+            return workflow;
         }
 
         protected Workflow FindWorkflow(CYVIVEXEnvironment environment, Guid? uid, string name)
         {
-            Workflow provider = null;
+            Workflow workflow = null;
 
             MetaClass mcWorkflow;
             environment.TryGetCustomizedSystemObject(SystemObjects.WORKFLOW, out mcWorkflow);
@@ -936,9 +936,9 @@ namespace CYVIVEX.SmartModelling.Common.Provider
                 var col = mcWorkflow.AllInstances(name);
                 if (col != null && col.Count > 0)
                 {
-                    provider = (Workflow)col[0];
+                    workflow = (Workflow)col[0];
                 }
-                return provider;
+                return workflow;
             }
         }
 
@@ -1068,18 +1068,18 @@ namespace CYVIVEX.SmartModelling.Common.Provider
         public virtual void Delete(CYVIVEXEnvironment environment, SMObject descriptor)
         {
             // try to find it...
-            TUBIKObject t = FindInstance(environment, (TModel)descriptor);
+            TUBIKObject instance = FindInstance(environment, (TModel)descriptor);
 
             //
             // just delete when found...
             // 
-            if (t != null && !t.IsDeleted && !IsRealSystemObject(t, descriptor))
+            if (instance != null && !instance.IsDeleted && !IsRealSystemObject(instance, descriptor))
             {
-                if (IsDeleteAllowed(environment, (TModel)descriptor, t))
+                if (IsDeleteAllowed(environment, (TModel)descriptor, instance))
                 {
-                    DeleteDependencies(environment, (TModel)descriptor, t);
-                    DoDelete(environment, (TModel)descriptor, t);
-                    t.Save();
+                    DeleteDependencies(environment, (TModel)descriptor, instance);
+                    DoDelete(environment, (TModel)descriptor, instance);
+                    instance.Save();
                 }
             }
         }
@@ -1094,10 +1094,10 @@ namespace CYVIVEX.SmartModelling.Common.Provider
         ///   - The object has no references from other objects, mandatory for the detection
         /// </summary>
         /// <param name="environment"></param>
-        /// <param name="modelType"></param>
+        /// <param name="model"></param>
         /// <param name="instance"></param>
         /// <returns></returns>
-        protected virtual bool IsDeleteAllowed(CYVIVEXEnvironment environment, TModel modelType, TUBIKObject instance)
+        protected virtual bool IsDeleteAllowed(CYVIVEXEnvironment environment, TModel model, TUBIKObject instance)
         {
             return true;
         }
@@ -1106,9 +1106,9 @@ namespace CYVIVEX.SmartModelling.Common.Provider
         /// Delete the dependencies for the provided descriptor.
         /// </summary>
         /// <param name="environment">Environment in which the objects are stored</param>
-        /// <param name="modelType">SmartModel containing the dependencies</param>
+        /// <param name="model">SmartModel containing the dependencies</param>
         /// <param name="instance">Instance where the dependencies should be deleted</param>
-        protected virtual void DeleteDependencies(CYVIVEXEnvironment environment, TModel modelType, TUBIKObject instance)
+        protected virtual void DeleteDependencies(CYVIVEXEnvironment environment, TModel model, TUBIKObject instance)
         {
 
         }

@@ -10,15 +10,15 @@ namespace CYVIVEX.SmartModelling.Common.Provider
     {
         protected override RelationalObject Find(CYVIVEXEnvironment environment, SMInstance sm)
         {
-            Guid? metaClass = null;            
+            Guid? metaClassUid = null;            
             string metaClassName = null;
             if (sm.MetaClass != null)
             {
-                metaClass = sm.MetaClass.UBIKID;
+                metaClassUid = sm.MetaClass.UBIKID;
                 metaClassName = sm.MetaClass.Name;
             }
 
-            return FindInstance(environment, metaClass, metaClassName, sm.MetaClass?.IsSystemObject, sm.UBIKID, sm.Name);
+            return FindInstance(environment, metaClassUid, metaClassName, sm.MetaClass?.IsSystemObject, sm.UBIKID, sm.Name);
         }
 
         protected override SMInstance Load(CYVIVEXEnvironment environment, SMInstance descriptor, RelationalObject instance)

@@ -21,9 +21,9 @@ namespace CYVIVEX.SmartModelling.Common.Provider
         {
             return base.IsRelevant(model) && !(model is SMClassification);
         }
-        protected override void DeleteDependencies(CYVIVEXEnvironment environment,SMMetaClass modelType,MetaClass instance)
+        protected override void DeleteDependencies(CYVIVEXEnvironment environment,SMMetaClass model,MetaClass instance)
         {
-            base.DeleteDependencies(environment, modelType, instance);
+            base.DeleteDependencies(environment, model, instance);
             var instances = instance.Instances();
             foreach (var i in instances)
             {
@@ -103,7 +103,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
             List<MetaClass> derivates = instance.Derivates();
             foreach (MetaClass d in derivates)
             {
-                SMMetaClass derivate = CommonAccess.SmartModelFactory.CreateMetaClassSmartModel(d, result);
+                CommonAccess.SmartModelFactory.CreateMetaClassSmartModel(d, result);
             }
         }
         protected void LoadClassifications(Relationship mpRel, MetaClass instance, SMMetaClass result)
@@ -118,9 +118,9 @@ namespace CYVIVEX.SmartModelling.Common.Provider
                     List<MetaProperty> classificationMetaProperties = cl.MetaProperties;
                     foreach (MetaProperty mp in classificationMetaProperties)
                     {
-                        RelationData rl = cl.GetRelationDataObject(mpRel, mp);
+                        RelationData relationData = cl.GetRelationDataObject(mpRel, mp);
                         SMMetaProperty smMetaProperty = CommonAccess.SmartModelFactory.CreateMetaPropertySmartModel(mp);
-                        SMMetaClass2MetaProperty smMetaClass2MetaProperty = CommonAccess.SmartModelFactory.CreateMetaClass2MetaPropertySmartModel(rl, classification, smMetaProperty);
+                        SMMetaClass2MetaProperty smMetaClass2MetaProperty = CommonAccess.SmartModelFactory.CreateMetaClass2MetaPropertySmartModel(relationData, classification, smMetaProperty);
                         if(!classification.MetaProperties.Contains(smMetaClass2MetaProperty))
                         {
                             classification.MetaProperties.Add(smMetaClass2MetaProperty);
@@ -137,9 +137,9 @@ namespace CYVIVEX.SmartModelling.Common.Provider
             List<MetaProperty> metaProperties = instance.MetaProperties;
             foreach (MetaProperty mp in metaProperties)
             {
-                RelationData rl = instance.GetRelationDataObject(mpRel, mp);
+                RelationData relationData = instance.GetRelationDataObject(mpRel, mp);
                 SMMetaProperty smMetaProperty = CommonAccess.SmartModelFactory.CreateMetaPropertySmartModel(mp);
-                SMMetaClass2MetaProperty smMetaClass2MetaProperty = CommonAccess.SmartModelFactory.CreateMetaClass2MetaPropertySmartModel(rl, result, smMetaProperty);
+                SMMetaClass2MetaProperty smMetaClass2MetaProperty = CommonAccess.SmartModelFactory.CreateMetaClass2MetaPropertySmartModel(relationData, result, smMetaProperty);
                 smMetaClass2MetaProperty.AreExtendedDetailsSpecified = true;
                 if(!result.MetaProperties.Contains(smMetaClass2MetaProperty))
                 {
@@ -195,10 +195,10 @@ namespace CYVIVEX.SmartModelling.Common.Provider
 
             foreach (SMClassification c in classifications)
             {
-                var classificationKid = FindClassification(environment, c.UBIKID, c.Name);
-                if (classificationKid != null)
+                var classificationMetaClass = FindClassification(environment, c.UBIKID, c.Name);
+                if (classificationMetaClass != null)
                 {
-                    instance.AddClassification(classificationKid);
+                    instance.AddClassification(classificationMetaClass);
                 }
             }
         }
@@ -207,8 +207,8 @@ namespace CYVIVEX.SmartModelling.Common.Provider
         }
         protected void SaveMetaProperties(CYVIVEXEnvironment environment, SMMetaClass smartModel, MetaClass instance)
         {
-            MetaClass typeMetaClass;
-            environment.TryGetCustomizedSystemObject<MetaClass>(SystemObjects.OID_Properties, out typeMetaClass);
+            MetaClass propertiesMetaClass;
+            environment.TryGetCustomizedSystemObject<MetaClass>(SystemObjects.OID_Properties, out propertiesMetaClass);
 
             Relationship mpRel = null;
             environment.TryGetCustomizedSystemObject<Relationship>(SystemObjects.OID_Types_Properties, out mpRel);
@@ -216,9 +216,8 @@ namespace CYVIVEX.SmartModelling.Common.Provider
             var metaProperties = new SMCollection<SMMetaClass2MetaProperty>(smartModel.MetaProperties, useSoftEqualsOnAddOrRemove: true);
             foreach(var mp in instance.MetaProperties)
             {
-                var m = mp;
-                var rd = instance.GetRelationDataObject(mpRel, m);
-                var smP = metaProperties.Find(item => m.Name.Equals(item.MetaProperty.Name));
+                var rd = instance.GetRelationDataObject(mpRel, mp);
+                var smP = metaProperties.Find(item => mp.Name.Equals(item.MetaProperty.Name));
                 if(null != smP)
                 {
                     metaProperties.Remove(smP);

@@ -13,13 +13,11 @@ namespace CYVIVEX.SmartModelling.Common.Provider
         }
         protected override SMMetaProperty Load(CYVIVEXEnvironment environment, SMMetaProperty descriptor, MetaProperty instance)
         {
-            SMMetaProperty sm = CommonAccess.SmartModelFactory.CreateMetaPropertySmartModel(instance);
-            return sm;
+            return CommonAccess.SmartModelFactory.CreateMetaPropertySmartModel(instance);
         }
         protected override MetaProperty Create(CYVIVEXEnvironment environment, SMMetaProperty sm)
         {
-            MetaProperty instance = CreateNewMetaProperty(environment, sm);
-            return instance;
+            return CreateNewMetaProperty(environment, sm);
         }
         protected override void SaveDetails(CYVIVEXEnvironment environment, MetaProperty instance, SMMetaProperty smartModel)
         {

@@ -13,17 +13,17 @@ namespace CYVIVEX.SmartModelling.Common.Provider
     {
         protected override RelationData Find(CYVIVEXEnvironment environment, SMMetaProxyProperty sm)
         {
-            Relationship R1N = null;
-            R1N = environment.GetSystemRelation(SystemObjects.OID_ProxyProperties_MetaProxy);
+            Relationship proxyPropertiesRelation = null;
+            proxyPropertiesRelation = environment.GetSystemRelation(SystemObjects.OID_ProxyProperties_MetaProxy);
             MetaProxyProperty mpp = FindMetaProxyProperty(environment, sm.Name);
             RelationData rd = null;
             MetaProxy proxy = FindMetaProxy(environment, sm.MetaProxy.UBIKID, sm.MetaProxy.Name);
             while (proxy != null)
             {
-                rd = proxy.GetRelationDataObject(R1N, mpp);
+                rd = proxy.GetRelationDataObject(proxyPropertiesRelation, mpp);
                 if (rd != null)
                     break;
-                proxy = ((proxy.Inheritance as MetaProxy) != null) ? proxy.Inheritance as MetaProxy : null;
+                proxy = proxy.Inheritance as MetaProxy;
             }
             return rd;
         }
@@ -55,8 +55,8 @@ namespace CYVIVEX.SmartModelling.Common.Provider
         protected override RelationData Create(CYVIVEXEnvironment environment, SMMetaProxyProperty sm)
         {
             RelationData rd = null;
-            Relationship R1N = null;
-            R1N = environment.GetSystemRelation(SystemObjects.OID_ProxyProperties_MetaProxy);
+            Relationship proxyPropertiesRelation = null;
+            proxyPropertiesRelation = environment.GetSystemRelation(SystemObjects.OID_ProxyProperties_MetaProxy);
             SMMetaClass clazz = sm.MetaProxy?.TargetMetaClass;
             MetaClass metaClass = null;
             if (clazz != null)
@@ -75,19 +75,19 @@ namespace CYVIVEX.SmartModelling.Common.Provider
                 mpp = CreateMetaProxyProperty(environment, sm);
                 mpp.Save();
             }
-            rd = mp.GetRelationDataObject(R1N, mpp);
+            rd = mp.GetRelationDataObject(proxyPropertiesRelation, mpp);
             if (rd == null)
             {
-                mp.AddRelation(R1N, mpp);
-                rd = mp.GetRelationDataObject(R1N, mpp);
+                mp.AddRelation(proxyPropertiesRelation, mpp);
+                rd = mp.GetRelationDataObject(proxyPropertiesRelation, mpp);
             }
             return rd;
         }
         protected MetaProxyProperty CreateMetaProxyProperty(CYVIVEXEnvironment environment, SMMetaProxyProperty sm)
         {
-            MetaClass proxyProperty = null;
-            environment.TryGetCustomizedSystemObject(SystemObjects.OID_ProxyProperty, out proxyProperty);
-            MetaProxyProperty mpp = (MetaProxyProperty)proxyProperty.CreateNewInstance();
+            MetaClass proxyPropertyMC = null;
+            environment.TryGetCustomizedSystemObject(SystemObjects.OID_ProxyProperty, out proxyPropertyMC);
+            MetaProxyProperty mpp = (MetaProxyProperty)proxyPropertyMC.CreateNewInstance();
             mpp.Name = sm.Name;
             if(sm.DataType != null && sm.DataType.CYVIVEXValue != null)
             {
@@ -109,21 +109,21 @@ namespace CYVIVEX.SmartModelling.Common.Provider
         protected override void SaveDetails(CYVIVEXEnvironment environment, RelationData instance, SMMetaProxyProperty smartModel)
         {
             base.SaveDetails(environment, instance, smartModel);
-            ProxyUpdateModes versions = (ProxyUpdateModes)(-1);
+            ProxyUpdateModes updateMode = (ProxyUpdateModes)(-1);
             if(smartModel.Export)
             {
                 if(smartModel.Import)
                 {
-                    versions = ProxyUpdateModes.ImportExport;
+                    updateMode = ProxyUpdateModes.ImportExport;
                 }
                 else
                 {
-                    versions = ProxyUpdateModes.Export;
+                    updateMode = ProxyUpdateModes.Export;
                 }
             }
             else if(smartModel.Import)
             {
-                versions = ProxyUpdateModes.Import;
+                updateMode = ProxyUpdateModes.Import;
             }
             MetaClass clazz = null;
             SMMetaClass entityClass = smartModel.MetaProxy?.TargetMetaClass;
@@ -188,7 +188,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
             string id = null;
             environment.TryGetSystemString(SystemStrings.OID_PropertyPerformUpdate, out id);
             instance.TrySetValue<bool>(id, isPrim);
-            WriteSystemPropertyValue(instance, SystemStrings.OID_ProxyUpdateModes, (int)versions);
+            WriteSystemPropertyValue(instance, SystemStrings.OID_ProxyUpdateModes, (int)updateMode);
         }
         protected override void SaveInternationalDescriptions(CYVIVEXEnvironment environment, SMObject smartModel, BaseClass instance)
         {

@@ -11,30 +11,28 @@ namespace CYVIVEX.SmartModelling.Common.Provider
     {
         protected override MetaProxy Find(CYVIVEXEnvironment environment, SMMetaProxy sm)
         {
-            MetaProxy mp = this.FindMetaProxy(environment, sm.UBIKID, sm.Name);
-            return mp;
+            return this.FindMetaProxy(environment, sm.UBIKID, sm.Name);
         }
 
         protected override SMMetaProxy Load(CYVIVEXEnvironment environment, SMMetaProxy descriptor, MetaProxy instance)
         {
-            SMMetaClass children = null;
-            MetaClass tarType = instance.TargetType;
-            if (tarType != null)
+            SMMetaClass targetMetaClass = null;
+            MetaClass targetType = instance.TargetType;
+            if (targetType != null)
             {
-                SMMetaClass child = CommonAccess.SmartModelFactory.CreateMetaClassSmartModel(tarType, null);
-                children = child;
+                targetMetaClass = CommonAccess.SmartModelFactory.CreateMetaClassSmartModel(targetType, null);
             }
-            SMMetaProxy result = CommonAccess.SmartModelFactory.CreateMetaProxySmartModel(instance, children);
+            SMMetaProxy result = CommonAccess.SmartModelFactory.CreateMetaProxySmartModel(instance, targetMetaClass);
 
             if (instance.Inheritance is MetaProxy)
             {
                 MetaProxy parent = (MetaProxy)instance.Inheritance;
-                SMMetaClass par_children = null;
+                SMMetaClass parentTargetMetaClass = null;
                 if (parent.TargetType != null)
                 {
-                    par_children = CommonAccess.SmartModelFactory.CreateMetaClassSmartModel(parent.TargetType, null);
+                    parentTargetMetaClass = CommonAccess.SmartModelFactory.CreateMetaClassSmartModel(parent.TargetType, null);
                 }
-                SMMetaProxy par_result = CommonAccess.SmartModelFactory.CreateMetaProxySmartModel(parent, par_children);
+                SMMetaProxy par_result = CommonAccess.SmartModelFactory.CreateMetaProxySmartModel(parent, parentTargetMetaClass);
                 result.Parent = par_result;
             }
 
@@ -70,9 +68,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
                 targetMC = this.FindMetaClass(environment, sm.TargetMetaClass.UBIKID, sm.TargetMetaClass.Name, sm.TargetMetaClass.IsSystemObject);
             }
 
-            MetaProxy mp = CreateMetaProxy(environment, sm.UBIKID, sm.Name, sm.Namespace, targetMC);
-
-            return mp;
+            return CreateMetaProxy(environment, sm.UBIKID, sm.Name, sm.Namespace, targetMC);
         }
 
         protected override void SaveDependencies(CYVIVEXEnvironment environment, SMMetaProxy smartModel, MetaProxy instance)
@@ -126,7 +122,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
                     // Don't exist anymore, so delete it
                     instance.RemoveRelation(RelProperties, mp);
                     bool isolated = true;
-                    CYVIVEXClassList<RelationalObject> attachedTo = (CYVIVEXClassList<RelationalObject>)mp.RelatesFrom(RelProperties);
+                    CYVIVEXClassList<RelationalObject> attachedTo = mp.RelatesFrom(RelProperties);
                     foreach (RelationalObject attachedObject in attachedTo)
                     {
                         if (!attachedObject.UID.Equals(instance.UID))

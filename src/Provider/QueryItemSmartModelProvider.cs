@@ -14,14 +14,12 @@ namespace CYVIVEX.SmartModelling.Common.Provider
 
         protected override SMQueryItem Load(CYVIVEXEnvironment environment, SMQueryItem descriptor, QueryItem instance)
         {
-            SMQueryItem result = CommonAccess.SmartModelFactory.CreateQueryItemSmartModel(instance, null);
-            return result;
+            return CommonAccess.SmartModelFactory.CreateQueryItemSmartModel(instance, null);
         }
 
         protected override QueryItem Create(CYVIVEXEnvironment environment, SMQueryItem sm)
         {
-            QueryItem itm = CreateQueryItem(environment, sm.UBIKID, sm.Name, sm.Namespace);
-            return itm;
+            return CreateQueryItem(environment, sm.UBIKID, sm.Name, sm.Namespace);
         }
 
         protected override void SaveDetails(CYVIVEXEnvironment environment, QueryItem instance, SMQueryItem smartModel)

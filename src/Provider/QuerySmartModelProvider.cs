@@ -15,12 +15,12 @@ namespace CYVIVEX.SmartModelling.Common.Provider
         protected override SMQuery Load(CYVIVEXEnvironment environment, SMQuery descriptor, Query instance)
         {
             SMQuery result = CommonAccess.SmartModelFactory.CreateQuerySmartModel(instance, null);
-            SMMetaClass childParent = null;
+            SMMetaClass filterClass = null;
             if (instance.FilterClass != null)
             {
-                childParent = CommonAccess.SmartModelFactory.CreateMetaClassSmartModel(instance.FilterClass, null);
+                filterClass = CommonAccess.SmartModelFactory.CreateMetaClassSmartModel(instance.FilterClass, null);
             }
-            result.FilterClass = childParent;
+            result.FilterClass = filterClass;
             result.QueryItems.Clear();
             CYVIVEXClassList<QueryItem> items = instance.QueryItems();
             foreach (QueryItem child in items)
@@ -33,8 +33,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
 
         protected override Query Create(CYVIVEXEnvironment environment, SMQuery sm)
         {
-            Query q = this.CreateQuery(environment, sm.UBIKID, sm.Name, sm.Namespace);
-            return q;
+            return this.CreateQuery(environment, sm.UBIKID, sm.Name, sm.Namespace);
         }
 
         protected override void SaveDependencies(CYVIVEXEnvironment environment, SMQuery smartModel, Query instance)

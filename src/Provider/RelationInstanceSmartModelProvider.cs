@@ -15,8 +15,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
 
         protected override SMRelationInstance Load(CYVIVEXEnvironment environment, SMRelationInstance descriptor, RelationData instance)
         {
-            SMRelationInstance result = CommonAccess.SmartModelFactory.CreateRelationInstanceSmartModel(instance, null, null, null);
-            return result;
+            return CommonAccess.SmartModelFactory.CreateRelationInstanceSmartModel(instance, null, null, null);
         }
 
         protected override RelationData Create(CYVIVEXEnvironment environment, SMRelationInstance sm)
@@ -30,8 +29,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
                 return null;
             }
 
-            RelationData result = CreateRelationData(environment, rel, sm.LeftInstance.UBIKID, sm.RightInstance.UBIKID);
-            return result;
+            return CreateRelationData(environment, rel, sm.LeftInstance.UBIKID, sm.RightInstance.UBIKID);
         }
 
         protected override void SaveDependencies(CYVIVEXEnvironment environment, SMRelationInstance smartModel, RelationData instance)

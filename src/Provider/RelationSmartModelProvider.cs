@@ -15,8 +15,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
 
         protected override SMRelation Load(CYVIVEXEnvironment environment, SMRelation descriptor, Relationship instance)
         {
-            SMRelation result = CommonAccess.SmartModelFactory.CreateRelationSmartModel(instance, null, null);
-            return result;
+            return CommonAccess.SmartModelFactory.CreateRelationSmartModel(instance, null, null);
         }
 
         protected override Relationship Create(CYVIVEXEnvironment environment, SMRelation sm)
@@ -27,9 +26,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
             MetaClass rMC = FindMetaClass(environment, sm.RightTargetMetaClass.UBIKID, sm.RightTargetMetaClass.Name, sm.RightTargetMetaClass.IsSystemObject);
             rMC = this.CreateInheritanceRecursive(environment, sm.RightTargetMetaClass, sm.RightTargetMetaClass.Parent, rMC);
 
-            Relationship rel = this.GetOrCreateRelation(environment, sm.UBIKID, sm.Name, sm.Namespace, lMC, rMC);
-
-            return rel;
+            return this.GetOrCreateRelation(environment, sm.UBIKID, sm.Name, sm.Namespace, lMC, rMC);
         }
 
         protected override void SaveDependencies(CYVIVEXEnvironment environment, SMRelation sm, Relationship instance)

@@ -166,8 +166,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
             {
                 string targetLNK = "LNK_GENERATED_" + targetMC.Name;
                 child.SetLinkedObject(targetLNK, value);
-                bool valid = child.Save();
-                if (!valid)
+                if (!child.Save())
                 {
                     CYVIVEXKernel.LogDebugOutput(MethodInfo.GetCurrentMethod(), -1, "Object couldn't be saved.", this);
                 }

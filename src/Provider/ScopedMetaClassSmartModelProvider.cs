@@ -93,8 +93,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
             {
                 mc = FindMetaClass(environment, sm.SMObject.UBIKID, sm.SMObject.Name, sm.SMObject.IsSystemObject);
             }
-            var scope = CreateMetaClassScope(environment, sm.UBIKID, sm.Name, sm.Namespace, mc);
-            return scope;
+            return CreateMetaClassScope(environment, sm.UBIKID, sm.Name, sm.Namespace, mc);
         }
 
 

@@ -22,16 +22,16 @@ namespace CYVIVEX.SmartModelling.Common.Provider
         protected override RelationData Find(CYVIVEXEnvironment environment, SMScopedMetaProperty sm)
         {
             var metaClassScopeSM = sm.MetaClassScope?.SMObject;
-            var cmcs = FindMetaClassScope(environment, sm.MetaClassScope?.UBIKID, sm.MetaClassScope?.Name, metaClassScopeSM?.Name);
+            var metaClassScope = FindMetaClassScope(environment, sm.MetaClassScope?.UBIKID, sm.MetaClassScope?.Name, metaClassScopeSM?.Name);
 
-            if(cmcs == null) return null;
+            if(metaClassScope == null) return null;
 
-            var mp = cmcs.MetaProperties().ToList().Find(i => i.Name == sm.SMObject.Name);
+            var mp = metaClassScope.MetaProperties().ToList().Find(i => i.Name == sm.SMObject.Name);
 
             Relationship scopeMetaProperty;
             environment.TryGetCustomizedSystemObject(SystemObjects.SCOPEMETAPROPERTY_RELATIONSHIP, out scopeMetaProperty);
 
-            return cmcs.GetRelationDataObject(scopeMetaProperty, mp);
+            return metaClassScope.GetRelationDataObject(scopeMetaProperty, mp);
         }
 
         protected override SMScopedMetaProperty Load(CYVIVEXEnvironment environment, SMScopedMetaProperty descriptor, RelationData instance)
@@ -39,19 +39,19 @@ namespace CYVIVEX.SmartModelling.Common.Provider
             SMScopedMetaProperty res = null;
 
             var metaClassScopeSM = descriptor.MetaClassScope?.SMObject;
-            var cmcs = FindMetaClassScope(environment, descriptor.MetaClassScope?.UBIKID, descriptor.MetaClassScope?.Name, metaClassScopeSM?.Name);
+            var metaClassScope = FindMetaClassScope(environment, descriptor.MetaClassScope?.UBIKID, descriptor.MetaClassScope?.Name, metaClassScopeSM?.Name);
 
-            if (cmcs != null)
+            if (metaClassScope != null)
             {
-                if (metaClassScopeSM == null && cmcs.TargetMetaClass != null)
+                if (metaClassScopeSM == null && metaClassScope.TargetMetaClass != null)
                 {
-                    metaClassScopeSM = CommonAccess.SmartModelFactory.CreateMetaClassSmartModel(cmcs.TargetMetaClass);
+                    metaClassScopeSM = CommonAccess.SmartModelFactory.CreateMetaClassSmartModel(metaClassScope.TargetMetaClass);
                 }
 
-                var smcmcs = CommonAccess.SmartModelFactory.CreateScopedMetaClassSmartModel(cmcs, metaClassScopeSM);
+                var smMetaClassScope = CommonAccess.SmartModelFactory.CreateScopedMetaClassSmartModel(metaClassScope, metaClassScopeSM);
 
                 var smMetaProperty = CommonAccess.SmartModelFactory.CreateMetaPropertySmartModel((MetaProperty)instance.Child);
-                res = CommonAccess.SmartModelFactory.CreateScopedMetaPropertySmartModel(instance, smMetaProperty, smcmcs);
+                res = CommonAccess.SmartModelFactory.CreateScopedMetaPropertySmartModel(instance, smMetaProperty, smMetaClassScope);
 
                 LoadScopedMetaPropertyDetails(instance, res);
             }
@@ -95,8 +95,8 @@ namespace CYVIVEX.SmartModelling.Common.Provider
 
                 var metaClassSM = sm.MetaClassScope.SMObject;
 
-                var cmcs = FindMetaClassScope(environment, sm.MetaClassScope.UBIKID, sm.MetaClassScope.Name, metaClassSM?.Name);
-                if (cmcs == null)
+                var metaClassScope = FindMetaClassScope(environment, sm.MetaClassScope.UBIKID, sm.MetaClassScope.Name, metaClassSM?.Name);
+                if (metaClassScope == null)
                 {
                     MetaClass mc = null;
                     if (metaClassSM != null)
@@ -104,15 +104,15 @@ namespace CYVIVEX.SmartModelling.Common.Provider
                         mc = FindMetaClass(environment, metaClassSM.UBIKID, metaClassSM.Name, metaClassSM.IsSystemObject);
                     }
 
-                    cmcs = CreateMetaClassScope(environment, sm.MetaClassScope.UBIKID, sm.MetaClassScope.Name, sm.MetaClassScope.Namespace, mc);
+                    metaClassScope = CreateMetaClassScope(environment, sm.MetaClassScope.UBIKID, sm.MetaClassScope.Name, sm.MetaClassScope.Namespace, mc);
                 }
 
                 var mp = FindMetaProperty(environment, sm.SMObject.UBIKID, sm.SMObject.Name);
 
-                cmcs.AddRelation(scopeMetaProperty, mp);
-                cmcs.Save();
+                metaClassScope.AddRelation(scopeMetaProperty, mp);
+                metaClassScope.Save();
 
-                return cmcs.GetRelationDataObject(scopeMetaProperty, mp);
+                return metaClassScope.GetRelationDataObject(scopeMetaProperty, mp);
             }
             else
             {

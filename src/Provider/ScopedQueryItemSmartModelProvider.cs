@@ -19,8 +19,8 @@ namespace CYVIVEX.SmartModelling.Common.Provider
     {
         protected override RelationData Find(CYVIVEXEnvironment environment, SMScopedQueryItem sm)
         {
-            MetaClass mcqi = this.FindMetaClass(environment, sm.SMObject.Query.FilterClass.UBIKID, sm.SMObject.Query.FilterClass.Name, sm.SMObject.Query.FilterClass.IsSystemObject);
-            MetaProperty mp = mcqi.MetaProperties.Find(i => i.Name.Equals(sm.SMObject.Name));
+            MetaClass filterClass = this.FindMetaClass(environment, sm.SMObject.Query.FilterClass.UBIKID, sm.SMObject.Query.FilterClass.Name, sm.SMObject.Query.FilterClass.IsSystemObject);
+            MetaProperty mp = filterClass.MetaProperties.Find(i => i.Name.Equals(sm.SMObject.Name));
 
             Relationship rel;
             environment.TryGetCustomizedSystemObject((SystemObjects)SystemObjects.scopedQuery2MetaProperty, out rel);
@@ -91,19 +91,19 @@ namespace CYVIVEX.SmartModelling.Common.Provider
             }
 
             //Access the related MetaProperty
-            MetaProperty mpop = null;
+            MetaProperty metaProperty = null;
 
             var mp = sm.SMObject?.Query?.FilterClass?.AllMetaProperties()?.Find(m => m.MetaProperty?.Name == sm.SMObject.Name)?.MetaProperty;
             if (mp != null)
             {
-                mpop = this.FindMetaProperty(environment, mp.UBIKID, mp.Name);
-                if (mpop != null)
+                metaProperty = this.FindMetaProperty(environment, mp.UBIKID, mp.Name);
+                if (metaProperty != null)
                 {
-                    queryScope.AddRelation(rel, mpop);
+                    queryScope.AddRelation(rel, metaProperty);
                 }
             }
 
-            return queryScope.GetRelationDataObject(rel,mpop);
+            return queryScope.GetRelationDataObject(rel,metaProperty);
         }
 
         protected override void SaveDetails(CYVIVEXEnvironment environment, RelationData instance, SMScopedQueryItem smartModel)

@@ -21,8 +21,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
     {
         protected override QueryScope Find(CYVIVEXEnvironment environment, SMScopedQuery sm)
         {
-            var query = this.FindQueryScope(environment, sm.UBIKID, sm.Name);
-            return query;
+            return this.FindQueryScope(environment, sm.UBIKID, sm.Name);
         }
 
         protected override SMScopedQuery Load(CYVIVEXEnvironment environment, SMScopedQuery descriptor, QueryScope instance)
@@ -34,11 +33,11 @@ namespace CYVIVEX.SmartModelling.Common.Provider
             SMScopedQuery result = null;
 
             //Creation of SMScopedQueryItem
-            var mcBase = instance.EvaluateBaseMetaPropertyCollection();
+            var baseMetaProperties = instance.EvaluateBaseMetaPropertyCollection();
             Relationship rel = null;
             environment.TryGetCustomizedSystemObject((SystemObjects)SystemObjects.scopedQuery2MetaProperty, out rel); //Relationship scopedQuery2MetaProperty
             result = CommonAccess.SmartModelFactory.CreateScopedQuerySmartModel(query, null);
-            foreach (MetaProperty mp in mcBase)
+            foreach (MetaProperty mp in baseMetaProperties)
             {
                 var queryItem = ((Query)instance.QueryInstance).QueryItems().Find(item => item.Name == mp.Name);
                 SMQueryItem queryItemSM = CommonAccess.SmartModelFactory.CreateQueryItemSmartModel(queryItem, query);
@@ -98,10 +97,10 @@ namespace CYVIVEX.SmartModelling.Common.Provider
                 var mp = sm.SMObject?.Query?.FilterClass?.AllMetaProperties()?.Find(m => m.MetaProperty.Name == sm.SMObject.Name)?.MetaProperty;
                 if (mp != null)
                 {
-                    MetaProperty mpop = this.FindMetaProperty(environment, mp.UBIKID, mp.Name);
-                    if (mpop != null)
+                    MetaProperty metaProperty = this.FindMetaProperty(environment, mp.UBIKID, mp.Name);
+                    if (metaProperty != null)
                     {
-                        scope.AddRelation(rel, mpop);
+                        scope.AddRelation(rel, metaProperty);
                     }
                 }
             }

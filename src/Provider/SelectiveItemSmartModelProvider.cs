@@ -17,9 +17,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
             SelectiveList baseList = FindSelectiveList(environment, descriptor.SelectiveList.UBIKID, descriptor.SelectiveList.Name);
             selectiveList = CommonAccess.SmartModelFactory.CreateSelectiveListSmartModel(baseList);
             
-            SMSelectiveItem sm = CommonAccess.SmartModelFactory.CreateSelectiveItemSmartModel(instance, selectiveList);
-            
-            return sm;
+            return CommonAccess.SmartModelFactory.CreateSelectiveItemSmartModel(instance, selectiveList);
         }
         protected override SelectiveItem Create(CYVIVEXEnvironment environment, SMSelectiveItem sm)
         {
@@ -32,8 +30,8 @@ namespace CYVIVEX.SmartModelling.Common.Provider
                 instance.Name = sm.Name;
                 instance.Namespace = sm.Namespace;
 
-                Relationship r_propertyHasList;
-                environment.TryGetCustomizedSystemObject(SystemObjects.R_SelectiveListHasItems, out r_propertyHasList);
+                Relationship r_listHasItems;
+                environment.TryGetCustomizedSystemObject(SystemObjects.R_SelectiveListHasItems, out r_listHasItems);
                 
                 if (sm.SelectiveList != null)
                 {
@@ -43,7 +41,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
                         selectiveList = CreateSelectiveList(environment, sm.SelectiveList.Name, sm.SelectiveList.Namespace);
                         selectiveList.Type = (int)sm.SelectiveList.DataType.CYVIVEXValue;
                     }
-                    selectiveList.AddRelation(r_propertyHasList, instance);
+                    selectiveList.AddRelation(r_listHasItems, instance);
                     selectiveList.Save();
                 }
                 instance.Value = sm.Value;

@@ -16,9 +16,9 @@ namespace CYVIVEX.SmartModelling.Common.Provider
         {
             SMSelectiveList sm = CommonAccess.SmartModelFactory.CreateSelectiveListSmartModel(instance);
             sm.SelectiveItems.Clear();
-            foreach (SelectiveItem property in instance.Items())
+            foreach (SelectiveItem item in instance.Items())
             {
-                SMSelectiveItem listitem = CommonAccess.SmartModelFactory.CreateSelectiveItemSmartModel(property, sm);
+                SMSelectiveItem listitem = CommonAccess.SmartModelFactory.CreateSelectiveItemSmartModel(item, sm);
                 if (!sm.SelectiveItems.Contains(listitem))
                 {
                     sm.SelectiveItems.Add(listitem);

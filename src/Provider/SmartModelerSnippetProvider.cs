@@ -151,7 +151,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
                 }
             }
 
-            DisplayDataMetaClass ddmc = (DisplayDataMetaClass)mc.OwnDisplayData;
+            DisplayDataMetaClass ddmc = mc.OwnDisplayData;
 
             if (ddmc == null)
             {
@@ -200,8 +200,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
                 DisplayDataMetaClass ddmc = metaClass.OwnDisplayData;
                 if (ddmc != null)
                 {
-                    string code = ddmc.MetaPropertyCode;
-                    return MethodAnalyser(code, metaProperty.Name);
+                    return MethodAnalyser(ddmc.MetaPropertyCode, metaProperty.Name);
                 }
             }
 
@@ -215,8 +214,7 @@ namespace CYVIVEX.SmartModelling.Common.Provider
                 DisplayDataMetaClass ddmc = metaClass.OwnDisplayData;
                 if (ddmc != null)
                 {
-                    string code = ddmc.CustomCode;
-                    return MethodAnalyser(code, CUSTOM_CODE_TAG);
+                    return MethodAnalyser(ddmc.CustomCode, CUSTOM_CODE_TAG);
                 }
             }
 
@@ -250,36 +248,36 @@ namespace CYVIVEX.SmartModelling.Common.Provider
             return CYVIVEX.Compiler.ReflectionAssembler.ReflectionAssembler.DefaultClassCode();
         }
 
-        private static string GetMethodCloseTag(string mtname)
+        private static string GetMethodCloseTag(string tagName)
         {
-            return "//</" + mtname + ">";
+            return "//</" + tagName + ">";
         }
 
-        private static string GetMethodCloseTag(MethodInfo mtinfo)
+        private static string GetMethodCloseTag(MethodInfo method)
         {
-            return GetMethodCloseTag(mtinfo.Name);
+            return GetMethodCloseTag(method.Name);
         }
 
-        private static string GetMethodOpenTag(MethodInfo mtinfo)
+        private static string GetMethodOpenTag(MethodInfo method)
         {
-            return GetMethodOpenTag(mtinfo.Name);
+            return GetMethodOpenTag(method.Name);
         }
 
-        private static string GetMethodOpenTag(string mtname)
+        private static string GetMethodOpenTag(string tagName)
         {
-            return "//<" + mtname + ">";
+            return "//<" + tagName + ">";
         }
 
-        private static string MethodAnalyser(string code, string mtname)
+        private static string MethodAnalyser(string code, string tagName)
         {
             if (code == null)
                 return "";
-            int start = code.IndexOf(GetMethodOpenTag(mtname)) + (GetMethodOpenTag(mtname).Count() + 1);
-            int end = code.IndexOf(GetMethodCloseTag(mtname));
+            int start = code.IndexOf(GetMethodOpenTag(tagName)) + (GetMethodOpenTag(tagName).Count() + 1);
+            int end = code.IndexOf(GetMethodCloseTag(tagName));
             if (start >= 0 && end >= 0)
             {
-                string mt = code.Substring(start, end - start);
-                return mt.Trim();
+                string snippet = code.Substring(start, end - start);
+                return snippet.Trim();
             }
             else return "";
         }
@@ -342,9 +340,9 @@ namespace CYVIVEX.SmartModelling.Common.Provider
             return methodList;
         }
 
-        private static bool IsCustomizableEvent(MethodInfo mtinfo)
+        private static bool IsCustomizableEvent(MethodInfo method)
         {
-            Attribute[] attributes = Attribute.GetCustomAttributes(mtinfo);
+            Attribute[] attributes = Attribute.GetCustomAttributes(method);
             foreach (Attribute att in attributes)
             {
                 if (att is EventCustomizing)
@@ -355,9 +353,9 @@ namespace CYVIVEX.SmartModelling.Common.Provider
             return false;
         }
 
-        private static bool IsCustomizableMethod(MethodInfo mtinfo)
+        private static bool IsCustomizableMethod(MethodInfo method)
         {
-            Attribute[] attributes = Attribute.GetCustomAttributes(mtinfo);
+            Attribute[] attributes = Attribute.GetCustomAttributes(method);
             foreach (Attribute att in attributes)
             {
                 if (att is MethodCustomizing)
@@ -368,9 +366,9 @@ namespace CYVIVEX.SmartModelling.Common.Provider
             return false;
         }
 
-        private static bool IsCustomizableProperty(PropertyInfo mtinfo)
+        private static bool IsCustomizableProperty(PropertyInfo property)
         {
-            Attribute[] attributes = Attribute.GetCustomAttributes(mtinfo);
+            Attribute[] attributes = Attribute.GetCustomAttributes(property);
             foreach (Attribute att in attributes)
             {
                 if (att is PropertyCustomizing)

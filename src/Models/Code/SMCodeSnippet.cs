@@ -15,7 +15,7 @@ namespace CYVIVEX.SmartModelling.Common.Models.Code
     {
         string m_defaultCode;
         string m_customCode;
-        bool m_isOverriden;
+        bool m_isOverridden;
         bool m_isInherited;
 
         public string Inheritance { get; set; }
@@ -54,11 +54,11 @@ namespace CYVIVEX.SmartModelling.Common.Models.Code
         {
             get
             {
-                return m_isOverriden;
+                return m_isOverridden;
             }
             set
             {
-                m_isOverriden = value;
+                m_isOverridden = value;
             }
         }
 
@@ -82,24 +82,24 @@ namespace CYVIVEX.SmartModelling.Common.Models.Code
             return false;
         }
 
-        static string GetMethodOpenTag(MethodInfo mtinfo)
+        static string GetMethodOpenTag(MethodInfo method)
         {
-            return GetMethodOpenTag(mtinfo.Name);
+            return GetMethodOpenTag(method.Name);
         }
 
-        static string GetMethodOpenTag(string mtname)
+        static string GetMethodOpenTag(string tagName)
         {
-            return "//<" + mtname + ">";
+            return "//<" + tagName + ">";
         }
 
-        static string GetMethodCloseTag(string mtname)
+        static string GetMethodCloseTag(string tagName)
         {
-            return "//</" + mtname + ">";
+            return "//</" + tagName + ">";
         }
 
-        static string GetMethodCloseTag(MethodInfo mtinfo)
+        static string GetMethodCloseTag(MethodInfo method)
         {
-            return GetMethodCloseTag(mtinfo.Name);
+            return GetMethodCloseTag(method.Name);
         }
 
     }
