@@ -20,7 +20,7 @@ namespace CYVIVEX.SmartModelling.Common.Factory
         SMMetaProperty CreateMetaPropertySmartModel(Guid uid, string nameSpace, string name, string description, SMPropertyTypes type, bool readOnly = false);
         SMInstance CreateInstanceSmartModelWithProperties(Guid uid, string name, string description, SMMetaClass metaClass);
         SMInstance CreateInstanceSmartModelWithoutProperties(Guid uid, string nameSpace, string name, string description, SMMetaClass metaClass = null);
-        SMProperty CreatePropertySmartModel(SMMetaProperty metaPropertySmartViewModel,object value=null,SMInstance owner=null);
+        SMProperty CreatePropertySmartModel(SMMetaProperty metaProperty,object value=null,SMInstance owner=null);
         SMProperty CreatePropertySmartModel(Guid uid, string nameSpace, string name, string description, object value=null, SMInstance owner=null);
         SMSelectiveItem CreateSelectiveItemSmartModel(Guid uid, string nameSpace, string name, string description, object value, SMSelectiveList selectiveList = null);
         SMSelectiveList CreateSelectiveListSmartModel(Guid uid, string nameSpace, string name, string description, PropertyTypes dataType);

@@ -25,25 +25,25 @@ namespace CYVIVEX.SmartModelling.Common.Factory
 
         public SMApplication CreateApplicationSmartModel(Guid uid, string nameSpace, string name, string description)
         {
-            var SMApp = new SMApplication();
-            SetCommonFields(uid, nameSpace, name, description, SMApp);
-            return SMApp;
+            var smApplication = new SMApplication();
+            SetCommonFields(uid, nameSpace, name, description, smApplication);
+            return smApplication;
         }
 
         public SMContext CreateContextSmartModel(Guid uid, string nameSpace, string name, string description)
         {
-            var SMContext = new SMContext();
-            SetCommonFields(uid, nameSpace, name, description, SMContext);
-            return SMContext;
+            var smContext = new SMContext();
+            SetCommonFields(uid, nameSpace, name, description, smContext);
+            return smContext;
         }
 
         public SMMetaClass CreateMetaClassSmartModel(Guid uid, string nameSpace, string name, string description,
             SMMetaClass parent = null)
         {
-            var SMMetaClass = new SMMetaClass();
-            SetCommonFields(uid, nameSpace, name, description, SMMetaClass);
-            SMMetaClass.Parent = parent;
-            return SMMetaClass;
+            var smMetaClass = new SMMetaClass();
+            SetCommonFields(uid, nameSpace, name, description, smMetaClass);
+            smMetaClass.Parent = parent;
+            return smMetaClass;
         }
 
         public SMMetaProperty CreateMetaPropertySmartModel(Guid uid, string nameSpace, string name, string description,
@@ -107,12 +107,12 @@ namespace CYVIVEX.SmartModelling.Common.Factory
             return smInstance;
         }
 
-        public SMProperty CreatePropertySmartModel(SMMetaProperty metaPropertySmartViewModel, object value = null,
+        public SMProperty CreatePropertySmartModel(SMMetaProperty metaProperty, object value = null,
             SMInstance owner = null)
         {
-            var smProp = CreatePropertySmartModel(metaPropertySmartViewModel.UBIKID, metaPropertySmartViewModel.Namespace,
-                metaPropertySmartViewModel.Name, metaPropertySmartViewModel.Description, value, owner);
-            smProp.MetaProperty = metaPropertySmartViewModel;
+            var smProp = CreatePropertySmartModel(metaProperty.UBIKID, metaProperty.Namespace,
+                metaProperty.Name, metaProperty.Description, value, owner);
+            smProp.MetaProperty = metaProperty;
             return smProp;
         }
 
@@ -335,14 +335,13 @@ namespace CYVIVEX.SmartModelling.Common.Factory
         public SMUnitItem CreateUnitItemSmartModel(Guid uid, string nameSpace, string name, string description,
             double factor, double offset, string symbol, SMUnit unitBase = null)
         {
-            var smUnit = new SMUnitItem();
-            SetCommonFields(uid, nameSpace, name, description, smUnit);
-            smUnit.Factor = factor;
-            smUnit.Offset = offset;
-            smUnit.Symbol = symbol;
-            smUnit.UnitBase = unitBase;
-            smUnit.UnitBase = unitBase;
-            return smUnit;
+            var smUnitItem = new SMUnitItem();
+            SetCommonFields(uid, nameSpace, name, description, smUnitItem);
+            smUnitItem.Factor = factor;
+            smUnitItem.Offset = offset;
+            smUnitItem.Symbol = symbol;
+            smUnitItem.UnitBase = unitBase;
+            return smUnitItem;
         }
 
         public SMMetaProxy CreateMetaProxySmartModel(Guid id, string nameSpace, string name, string descr, string externalId,
@@ -403,17 +402,16 @@ namespace CYVIVEX.SmartModelling.Common.Factory
         public SMMetaClass2MetaProperty CreateMetaClass2MetaPropertySmartModel(RelationData instance,
             SMMetaClass metaClass = null, SMMetaProperty metaProperty = null)
         {
-            SMMetaClass2MetaProperty smoc2op = null;
-            smoc2op = CreateMetaClass2MetaPropertySmartModel(instance != null ? instance.UID : Guid.NewGuid(), metaClass, metaProperty);
+            SMMetaClass2MetaProperty smMetaClass2MetaProperty = CreateMetaClass2MetaPropertySmartModel(instance != null ? instance.UID : Guid.NewGuid(), metaClass, metaProperty);
             if (instance != null)
             {
-                smoc2op.ChangeLogActive = (bool) (ReadSystemPropertyValue(instance, SystemStrings.CHANGE_LOG) ?? false);
-                smoc2op.OrderID = (int) (ReadSystemPropertyValue(instance, SystemStrings.ORDER_ID) ?? 0);
+                smMetaClass2MetaProperty.ChangeLogActive = (bool) (ReadSystemPropertyValue(instance, SystemStrings.CHANGE_LOG) ?? false);
+                smMetaClass2MetaProperty.OrderID = (int) (ReadSystemPropertyValue(instance, SystemStrings.ORDER_ID) ?? 0);
             }
 
-            smoc2op.GradeOfSpecification = GradeOfSpecification.DIRECT_DEPENDENCIES_SPECIFIED;
+            smMetaClass2MetaProperty.GradeOfSpecification = GradeOfSpecification.DIRECT_DEPENDENCIES_SPECIFIED;
 
-            return smoc2op;
+            return smMetaClass2MetaProperty;
         }
 
         public SMMetaProperty CreateMetaPropertySmartModel(MetaProperty metaProperty)
@@ -638,12 +636,12 @@ namespace CYVIVEX.SmartModelling.Common.Factory
 
         public SMUnitItem CreateUnitItemSmartModel(UnitItem item, SMUnit unitBase = null)
         {
-            var smCF = CreateUnitItemSmartModel(item.UID, item.Namespace, item.Name, item.Description,
+            var smUnitItem = CreateUnitItemSmartModel(item.UID, item.Namespace, item.Name, item.Description,
                 item.SIFactor, item.SIOffset, item.Symbol, unitBase);
             if (unitBase != null)
-                smCF.GradeOfSpecification = GradeOfSpecification.DIRECT_DEPENDENCIES_SPECIFIED;
+                smUnitItem.GradeOfSpecification = GradeOfSpecification.DIRECT_DEPENDENCIES_SPECIFIED;
 
-            return smCF;
+            return smUnitItem;
         }
 
         public SMQuery CreateQuerySmartModel(Query query, SMMetaClass filterMetaClass = null)
@@ -655,28 +653,28 @@ namespace CYVIVEX.SmartModelling.Common.Factory
 
         public SMQueryItem CreateQueryItemSmartModel(QueryItem queryItem, SMQuery smQuery = null)
         {
-            var smQueryI = CreateQueryItemSmartModel(queryItem.UID, queryItem.Namespace, queryItem.Name,
+            var smQueryItem = CreateQueryItemSmartModel(queryItem.UID, queryItem.Namespace, queryItem.Name,
                 queryItem.Description,
                 queryItem.Operator, queryItem.LogicalAnd, queryItem.FilterValue, queryItem.Index, smQuery
                 );
             if (smQuery != null)
-                smQueryI.GradeOfSpecification = GradeOfSpecification.DIRECT_DEPENDENCIES_SPECIFIED;
+                smQueryItem.GradeOfSpecification = GradeOfSpecification.DIRECT_DEPENDENCIES_SPECIFIED;
 
-            return smQueryI;
+            return smQueryItem;
         }
 
         public SMClassification CreateClassificationSmartModel(MetaClass classification,
             SMClassification parent = null)
         {
-            var smMeta = CreateClassificationSmartModel(classification.UID, classification.Namespace,
+            var smClassification = CreateClassificationSmartModel(classification.UID, classification.Namespace,
                 classification.Name, classification.Description, parent);
-            smMeta.IsSystemObject = classification.IsSystemObject;
-            SetIconOnSmartModel(smMeta, classification);
+            smClassification.IsSystemObject = classification.IsSystemObject;
+            SetIconOnSmartModel(smClassification, classification);
             if (parent != null)
             {
-                smMeta.GradeOfSpecification = GradeOfSpecification.DIRECT_DEPENDENCIES_SPECIFIED;
+                smClassification.GradeOfSpecification = GradeOfSpecification.DIRECT_DEPENDENCIES_SPECIFIED;
             }
-            return smMeta;
+            return smClassification;
         }
 
         public SMWorkflow CreateWorkflowSmartModel(Workflow workflow)
@@ -696,11 +694,11 @@ namespace CYVIVEX.SmartModelling.Common.Factory
             if (rightTarget == null)
                 rightTarget = CreateMetaClassSmartModel(relation.TargetTypeRight, null);
 
-            var smRela = CreateRelationSmartModel(relation.UID, relation.Namespace, relation.Name, relation.Description,
+            var smRelation = CreateRelationSmartModel(relation.UID, relation.Namespace, relation.Name, relation.Description,
                 leftTarget, rightTarget);
-            SetIconOnSmartModel(smRela, relation);
-            smRela.GradeOfSpecification = GradeOfSpecification.DIRECT_DEPENDENCIES_SPECIFIED;
-            return smRela;
+            SetIconOnSmartModel(smRelation, relation);
+            smRelation.GradeOfSpecification = GradeOfSpecification.DIRECT_DEPENDENCIES_SPECIFIED;
+            return smRelation;
         }
 
         public SMRelationInstance CreateRelationInstanceSmartModel(RelationData relationInstance,
@@ -732,9 +730,8 @@ namespace CYVIVEX.SmartModelling.Common.Factory
 
         public SMScopedMetaClass CreateScopedMetaClassSmartModel(MetaClassScope scope, SMMetaClass scopedModel)
         {
-            SMScopedMetaClass smScopedMetaClass = null;
             var scopeBaseClass = (BaseClass) scope;
-            smScopedMetaClass = CreateScopedMetaClassSmartModel(scopedModel);
+            SMScopedMetaClass smScopedMetaClass = CreateScopedMetaClassSmartModel(scopedModel);
             smScopedMetaClass.Name = scopeBaseClass.Name;
             smScopedMetaClass.Namespace = scopeBaseClass.Namespace;
             smScopedMetaClass.Description = scopeBaseClass.Description;
@@ -748,9 +745,8 @@ namespace CYVIVEX.SmartModelling.Common.Factory
 
         public SMScopedQuery CreateScopedQuerySmartModel(QueryScope scope, SMQuery scopedModel)
         {
-            SMScopedQuery smSQ = null;
             var baseClass = (BaseClass) scope;
-            smSQ = CreateScopedQuerySmartModel(scopedModel);
+            SMScopedQuery smSQ = CreateScopedQuerySmartModel(scopedModel);
             smSQ.Name = baseClass.Name;
             smSQ.Namespace = baseClass.Namespace;
             smSQ.Description = baseClass.Description;
@@ -766,8 +762,7 @@ namespace CYVIVEX.SmartModelling.Common.Factory
         public SMScopedMetaProperty CreateScopedMetaPropertySmartModel(RelationData instance, SMMetaProperty scopedModel,
             SMScopedMetaClass smc)
         {
-            SMScopedMetaProperty smScopedMetaProperty = null;
-            smScopedMetaProperty = CreateScopedMetaPropertySmartModel(
+            SMScopedMetaProperty smScopedMetaProperty = CreateScopedMetaPropertySmartModel(
                 scopedModel, smc
                 );
             smScopedMetaProperty.Name = instance.Name;
@@ -778,9 +773,9 @@ namespace CYVIVEX.SmartModelling.Common.Factory
             smScopedMetaProperty.Priority = (int)(ReadSystemPropertyValue(instance, SystemStrings.PRIORITY) ?? 0);
             smScopedMetaProperty.OrderID = (int)(ReadSystemPropertyValue(instance, SystemStrings.ORDER_ID) ?? 0);
             var lockStatus = (LockStatus)(ReadSystemPropertyValue(instance, SystemStrings.LOCK_STATUS) ?? LockStatus.NONE);
-            var status = (ACMVisibility)(ReadSystemPropertyValue(instance, SystemStrings.ACM_VISIBILITY) ?? ACMVisibility.Visible);
+            var kernelVisibility = (ACMVisibility)(ReadSystemPropertyValue(instance, SystemStrings.ACM_VISIBILITY) ?? ACMVisibility.Visible);
             Models.Enum.ACMVisibility acmVisibility;
-            if (status == ACMVisibility.Visible)
+            if (kernelVisibility == ACMVisibility.Visible)
             {
                 if (lockStatus == LockStatus.Client)
                 {
@@ -806,20 +801,19 @@ namespace CYVIVEX.SmartModelling.Common.Factory
         public SMScopedQueryItem CreateScopedQueryItemSmartModel(RelationData instance, SMQueryItem scopedModel,
             SMScopedQuery scope)
         {
-            SMScopedQueryItem ss = null;
-            ss = CreateScopedQueryItemSmartModel(
+            SMScopedQueryItem smScopedQueryItem = CreateScopedQueryItemSmartModel(
                 scopedModel, scope);
-            ss.Name = instance.Name;
-            ss.Namespace = instance.Namespace;
-            ss.Description = instance.Description;
-            ss.UBIKID = instance.UID;
+            smScopedQueryItem.Name = instance.Name;
+            smScopedQueryItem.Namespace = instance.Namespace;
+            smScopedQueryItem.Description = instance.Description;
+            smScopedQueryItem.UBIKID = instance.UID;
           
-            ss.Priority = (int)(ReadSystemPropertyValue(instance, SystemStrings.PRIORITY) ?? 0);
-            ss.OrderID = (int)(ReadSystemPropertyValue(instance, SystemStrings.ORDER_ID) ?? 0);
+            smScopedQueryItem.Priority = (int)(ReadSystemPropertyValue(instance, SystemStrings.PRIORITY) ?? 0);
+            smScopedQueryItem.OrderID = (int)(ReadSystemPropertyValue(instance, SystemStrings.ORDER_ID) ?? 0);
             var lockStatus = (LockStatus)(ReadSystemPropertyValue(instance, SystemStrings.LOCK_STATUS) ?? LockStatus.NONE);
-            var status = (ACMVisibility)(ReadSystemPropertyValue(instance, SystemStrings.ACM_VISIBILITY) ?? ACMVisibility.Visible);
+            var kernelVisibility = (ACMVisibility)(ReadSystemPropertyValue(instance, SystemStrings.ACM_VISIBILITY) ?? ACMVisibility.Visible);
             Models.Enum.ACMVisibility acmVisibility;
-            if (status == ACMVisibility.Visible)
+            if (kernelVisibility == ACMVisibility.Visible)
             {
                 if (lockStatus == LockStatus.Client)
                 {
@@ -836,9 +830,9 @@ namespace CYVIVEX.SmartModelling.Common.Factory
                 acmVisibility = Models.Enum.ACMVisibility.HIDDEN;
             }
 
-            ss.ACMStatus = acmVisibility.GetSMACMStatus();
-            ss.GradeOfSpecification = GradeOfSpecification.DIRECT_DEPENDENCIES_SPECIFIED;
-            return ss;
+            smScopedQueryItem.ACMStatus = acmVisibility.GetSMACMStatus();
+            smScopedQueryItem.GradeOfSpecification = GradeOfSpecification.DIRECT_DEPENDENCIES_SPECIFIED;
+            return smScopedQueryItem;
         }
 
         protected object ReadSystemPropertyValue(BaseClass c, SystemStrings id)
@@ -874,20 +868,20 @@ namespace CYVIVEX.SmartModelling.Common.Factory
                 var cyvivexPropertyName = info.TargetPropertyname;
                 var externalID = info.ExternalID;
                 var isPK = info.IsExternalPK;
-                MetaProxy tmp = null;
+                MetaProxy referenceTargetProxy = null;
                 var export = ProxyUpdateModes.Both == mode || mode == ProxyUpdateModes.None;
                 var import = ProxyUpdateModes.Both == mode || ProxyUpdateModes.Out == mode;
 
                 if (info.ImportAsReference && info.MetaProperty.MetaReference != null)
                 {
-                    tmp = (MetaProxy)info.MetaProperty.MetaReference.TargetMetaClass;
+                    referenceTargetProxy = (MetaProxy)info.MetaProperty.MetaReference.TargetMetaClass;
                 }
 
                 SMMetaProxy target = null;
-                if (tmp != null && tmp.TargetType != null)
+                if (referenceTargetProxy != null && referenceTargetProxy.TargetType != null)
                 {
-                    var smMetaClass = CreateMetaClassSmartModel(tmp.TargetType);
-                    target = CreateMetaProxySmartModel(tmp, smMetaClass);
+                    var smMetaClass = CreateMetaClassSmartModel(referenceTargetProxy.TargetType);
+                    target = CreateMetaProxySmartModel(referenceTargetProxy, smMetaClass);
                 }
 
                 var type = SMPropertyTypes.GetInstance(info.MetaProperty.PropertyType);

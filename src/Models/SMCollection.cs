@@ -214,21 +214,21 @@ namespace CYVIVEX.SmartModelling.Common.Models
                 {
                     foreach (var k in optimistic)
                     {
-                        ISet<T> keysForOptimistik = null;
+                        ISet<T> modelsForOptimisticKey = null;
                         if (SoftEqualsMap.ContainsKey(k))
                         {
-                            keysForOptimistik = SoftEqualsMap[k];
+                            modelsForOptimisticKey = SoftEqualsMap[k];
                         }
 
-                        if (keysForOptimistik != null && keysForOptimistik.Count > 0)
+                        if (modelsForOptimisticKey != null && modelsForOptimisticKey.Count > 0)
                         {
                             if (optimisticResult == null)
                             {
-                                optimisticResult = new HashSet<T>(keysForOptimistik);
+                                optimisticResult = new HashSet<T>(modelsForOptimisticKey);
                             }
                             else
                             {
-                                optimisticResult.UnionWith(keysForOptimistik);
+                                optimisticResult.UnionWith(modelsForOptimisticKey);
                             }
                         }
 
@@ -243,21 +243,21 @@ namespace CYVIVEX.SmartModelling.Common.Models
                 {
                     foreach (var k in essential)
                     {
-                        ISet<T> keysForEssential = null;
+                        ISet<T> modelsForEssentialKey = null;
                         if (SoftEqualsMap.ContainsKey(k))
                         {
-                            keysForEssential = SoftEqualsMap[k];
+                            modelsForEssentialKey = SoftEqualsMap[k];
                         }
 
-                        if (keysForEssential != null && keysForEssential.Count > 0)
+                        if (modelsForEssentialKey != null && modelsForEssentialKey.Count > 0)
                         {
                             if (candidates == null)
                             {
-                                candidates = new HashSet<T>(keysForEssential);
+                                candidates = new HashSet<T>(modelsForEssentialKey);
                             }
                             else
                             {
-                                candidates.IntersectWith(keysForEssential);
+                                candidates.IntersectWith(modelsForEssentialKey);
                                 if (candidates.Count == 0) return null;
                             }
                         }
@@ -276,21 +276,21 @@ namespace CYVIVEX.SmartModelling.Common.Models
                 {
                     foreach (var k in niceToHave)
                     {
-                        ISet<T> keysForNiceToHave = null;
+                        ISet<T> modelsForNiceToHaveKey = null;
                         if (SoftEqualsMap.ContainsKey(k))
                         {
-                            keysForNiceToHave = SoftEqualsMap[k];
+                            modelsForNiceToHaveKey = SoftEqualsMap[k];
                         }
 
-                        if (keysForNiceToHave != null && keysForNiceToHave.Count > 0)
+                        if (modelsForNiceToHaveKey != null && modelsForNiceToHaveKey.Count > 0)
                         {
                             if (niceToHaveResult == null)
                             {
-                                niceToHaveResult = new HashSet<T>(keysForNiceToHave);
+                                niceToHaveResult = new HashSet<T>(modelsForNiceToHaveKey);
                             }
                             else
                             {
-                                niceToHaveResult.UnionWith(keysForNiceToHave);
+                                niceToHaveResult.UnionWith(modelsForNiceToHaveKey);
                             }
                         }
                     }
@@ -484,9 +484,7 @@ namespace CYVIVEX.SmartModelling.Common.Models
                 return false;
             }
 
-            var temp = FindSoftEquivalent(item);
-
-            return temp != null;
+            return FindSoftEquivalent(item) != null;
         }
 
         public void CopyTo(T[] array, int arrayIndex)

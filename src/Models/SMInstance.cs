@@ -62,8 +62,8 @@ namespace CYVIVEX.SmartModelling.Common.Models
         {
             if (other is SMInstance)
             {
-                SMInstance i = (SMInstance)other;
-                if (i.UBIKID != this.UBIKID) return false;
+                SMInstance otherInstance = (SMInstance)other;
+                if (otherInstance.UBIKID != this.UBIKID) return false;
                 return true;
             }
             return false;

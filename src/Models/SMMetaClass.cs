@@ -211,8 +211,7 @@ namespace CYVIVEX.SmartModelling.Common.Models
 			}
 			else
 			{
-				int result = Distance(general, specific.Parent, offset + 1);
-				return result;
+				return Distance(general, specific.Parent, offset + 1);
 			}
 		}
 
@@ -242,11 +241,11 @@ namespace CYVIVEX.SmartModelling.Common.Models
                     {
                         if (p != null)
                         {
-							SMRelation pre = (SMRelation)p.ShallowCopy();
-							if (pre != null)
+							SMRelation relationCopy = (SMRelation)p.ShallowCopy();
+							if (relationCopy != null)
                             {
-                                pre.IsInherited = true;
-                                list.Add(pre);
+                                relationCopy.IsInherited = true;
+                                list.Add(relationCopy);
                             }
                         }
                     }
@@ -257,11 +256,11 @@ namespace CYVIVEX.SmartModelling.Common.Models
                     {
                         if (p != null)
                         {
-                            var pre = (SMRelation)p.ShallowCopy();
-                            if (pre != null)
+                            var relationCopy = (SMRelation)p.ShallowCopy();
+                            if (relationCopy != null)
                             {
-                                pre.IsInherited = true;
-                                list.Add(pre);
+                                relationCopy.IsInherited = true;
+                                list.Add(relationCopy);
                             }
                         }
                     }
@@ -343,12 +342,12 @@ namespace CYVIVEX.SmartModelling.Common.Models
             bool result = false;
             lock (m_classificationlock ?? (m_classificationlock = new object()))
             {
-                var sClassification = m_classifications.FindSoftEquivalent(classification);
-                if (sClassification != classification)
+                var equivalentClassification = m_classifications.FindSoftEquivalent(classification);
+                if (equivalentClassification != classification)
                 {
-                    if (sClassification != null)
+                    if (equivalentClassification != null)
                     {
-                        m_classifications.Remove(sClassification);
+                        m_classifications.Remove(equivalentClassification);
                     }
                     m_classifications.Add(classification);
                     result = true;
@@ -361,10 +360,10 @@ namespace CYVIVEX.SmartModelling.Common.Models
         {
             lock (m_classificationlock ?? (m_classificationlock = new object()))
             {
-                var sClassification = m_classifications.FindSoftEquivalent(classification);
-                if (sClassification != null)
+                var equivalentClassification = m_classifications.FindSoftEquivalent(classification);
+                if (equivalentClassification != null)
                 {
-                    m_classifications.Remove(sClassification);
+                    m_classifications.Remove(equivalentClassification);
                     return true;
                 }
             }

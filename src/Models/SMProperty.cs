@@ -93,8 +93,8 @@ namespace CYVIVEX.SmartModelling.Common.Models
         {
             if (other is SMProperty)
             {
-                SMProperty op = (SMProperty)other;
-                if (op.Name != Name || op.Instance?.UBIKID != Instance?.UBIKID) return false;
+                SMProperty otherProperty = (SMProperty)other;
+                if (otherProperty.Name != Name || otherProperty.Instance?.UBIKID != Instance?.UBIKID) return false;
                 return true;
             }
             return false;
@@ -102,32 +102,32 @@ namespace CYVIVEX.SmartModelling.Common.Models
 
         public override List<object> GetEssentialSoftEqualsKeys()
         {
-            var l = new List<object>();
+            var keys = new List<object>();
             if (Instance != null)
             {
-                l.Add(Instance.UBIKID);
+                keys.Add(Instance.UBIKID);
             }
             else
             {
-                l.Add(Name);
-                l.Add(GetType());
+                keys.Add(Name);
+                keys.Add(GetType());
             }
-            return l;
+            return keys;
         }
 
         protected override bool InternalSoftEquals(SMObject other)
         {
             if (other is SMProperty)
             {
-                SMProperty p2 = (SMProperty)other;
+                SMProperty otherProperty = (SMProperty)other;
                 bool ret = false;
                 if (Instance == null)
                 {
-                    ret = p2.Instance == null;
+                    ret = otherProperty.Instance == null;
                 }
-                else if (p2.Instance != null)
+                else if (otherProperty.Instance != null)
                 {
-                    ret = Instance.SoftEquals(p2.Instance);
+                    ret = Instance.SoftEquals(otherProperty.Instance);
                 }
                 return ret;
             }

@@ -27,31 +27,31 @@ namespace CYVIVEX.SmartModelling.Common.Models
         {
             if (other is SMSelectiveItem)
             {
-                SMSelectiveItem oqi = (SMSelectiveItem)other;
+                SMSelectiveItem otherItem = (SMSelectiveItem)other;
                 if (SelectiveList == null)
                 {
-                    if (oqi.SelectiveList != null)
+                    if (otherItem.SelectiveList != null)
                     {
                         return false;
                     }
                 }
                 if (SelectiveList != null)
                 {
-                    if (!SelectiveList.SoftEquals(oqi.SelectiveList))
+                    if (!SelectiveList.SoftEquals(otherItem.SelectiveList))
                     {
                         return false;
                     }
                 }
                 if (Value == null)
                 {
-                    if (oqi.Value != null)
+                    if (otherItem.Value != null)
                     {
                         return false;
                     }
                 }
                 if (Value != null)
                 {
-                    if (!Value.Equals(oqi.Value))
+                    if (!Value.Equals(otherItem.Value))
                     {
                         return false;
                     }

@@ -32,17 +32,17 @@ namespace CYVIVEX.SmartModelling.Common.Models
         {
             if (other is SMUnitItem)
             {
-                SMUnitItem oqi = (SMUnitItem)other;
+                SMUnitItem otherUnitItem = (SMUnitItem)other;
                 if (UnitBase == null)
                 {
-                    if (oqi.UnitBase != null)
+                    if (otherUnitItem.UnitBase != null)
                     {
                         return false;
                     }
                 }
                 if (UnitBase != null)
                 {
-                    if (!UnitBase.SoftEquals(oqi.UnitBase))
+                    if (!UnitBase.SoftEquals(otherUnitItem.UnitBase))
                     {
                         return false;
                     }

@@ -35,31 +35,31 @@ namespace CYVIVEX.SmartModelling.Common.SmartModels
                 {
                     SmartModelChanges chm = log.changeMap[id];
                     
-                    SmartModelChanges chm2 = new SmartModelChanges(sm);
+                    SmartModelChanges changesCopy = new SmartModelChanges(sm);
 
                     if(chm.SpecificChanges != null)
                     {
-                        foreach (ISpecificChange c_old in chm.SpecificChanges)
+                        foreach (ISpecificChange change in chm.SpecificChanges)
                         {
-                            chm2.AddSpecificChange(c_old);
+                            changesCopy.AddSpecificChange(change);
 
-                            if (c_old is Delta.Removed)
+                            if (change is Delta.Removed)
                             {
                                 removedModels.Add(sm);
                             }
                         }
                     }
                     
-                    changeMap.Add(id, chm2);
+                    changeMap.Add(id, changesCopy);
                 }
             }
         }
 
         public SmartModelChanges GetChanges(SM.SMObject model)
         {
-            var m = this.FindSoftEquivalent(model);
+            var equivalent = this.FindSoftEquivalent(model);
 
-            return (m != null && changeMap.ContainsKey(m.ModelId)) ? changeMap[m.ModelId] : null;
+            return (equivalent != null && changeMap.ContainsKey(equivalent.ModelId)) ? changeMap[equivalent.ModelId] : null;
         }
 
         public override void Add(SM.SMObject item)
@@ -95,8 +95,7 @@ namespace CYVIVEX.SmartModelling.Common.SmartModels
         {
             get
             {
-                SMCollection<SMObject> result = new SMCollection<SMObject>(this.removedModels, true);
-                return result;
+                return new SMCollection<SMObject>(this.removedModels, true);
             }
         }
 

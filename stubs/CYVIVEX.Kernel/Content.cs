@@ -188,7 +188,7 @@ namespace CYVIVEX.Kernel
         /// </summary>
         public int Type
         {
-            get { return GetValue(TYPE, 0); }
+            get { return GetValue(TYPE, (int)PropertyTypes.Value); }
             set { SetStoredValue(TYPE, value); }
         }
 

@@ -32,15 +32,15 @@ namespace CYVIVEX.Interface
         /// </summary>
         public List<ProxyPropertyImportInformation> FullProxyImportInformation(bool includeInherited)
         {
-            Relationship properties = Environment.GetSystemRelation(SystemObjects.RELPROPERTIES);
+            Relationship proxyPropertiesRelation = Environment.GetSystemRelation(SystemObjects.RELPROPERTIES);
             var result = new List<ProxyPropertyImportInformation>();
             var visited = new List<MetaProxy>();
             for (MetaProxy proxy = this; proxy != null && !visited.Contains(proxy); proxy = includeInherited ? proxy.Inheritance as MetaProxy : null)
             {
                 visited.Add(proxy);
-                foreach (MetaProperty property in proxy.RelatesTo(properties).OfType<MetaProperty>())
+                foreach (MetaProperty property in proxy.RelatesTo(proxyPropertiesRelation).OfType<MetaProperty>())
                 {
-                    result.Add(new ProxyPropertyImportInformation(property, proxy.GetRelationDataObject(properties, property)));
+                    result.Add(new ProxyPropertyImportInformation(property, proxy.GetRelationDataObject(proxyPropertiesRelation, property)));
                 }
             }
             return result;

@@ -23,9 +23,9 @@ namespace CYVIVEX.SmartModelling.Common.Models.ACM
         {
             if (obj is ConnectionScopePair)
             {
-                var o = (ConnectionScopePair)obj;
-                if (!this.Connection.SoftEquals(o.Connection)) return false;
-                if (!((SMObject)this.Scope).SoftEquals((SMObject)o.Scope)) return false;
+                var other = (ConnectionScopePair)obj;
+                if (!this.Connection.SoftEquals(other.Connection)) return false;
+                if (!((SMObject)this.Scope).SoftEquals((SMObject)other.Scope)) return false;
                 return true;
             }
             return false;

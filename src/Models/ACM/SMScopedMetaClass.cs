@@ -63,8 +63,7 @@ namespace CYVIVEX.SmartModelling.Common.Models.ACM
                 SMCollection<SMScopedMetaProperty> scopedProperties = new SMCollection<SMScopedMetaProperty>(this.ScopedProperties, true); 
                 foreach (SMScopedMetaProperty smp in scopedProperties)
                 {
-                    bool removeProperty = false;
-                    removeProperty = true;
+                    bool removeProperty = true;
 
                     if (smp != null)
                     {
@@ -120,12 +119,12 @@ namespace CYVIVEX.SmartModelling.Common.Models.ACM
             }
         }
 
-        public SMScopedMetaProperty ScopeProperty(SMMetaProperty data)
+        public SMScopedMetaProperty ScopeProperty(SMMetaProperty metaProperty)
         {
             SMScopedMetaProperty smp = null;
-            if (data != null && data.Name != null && !data.Name.StartsWith("LNK_GENERATED"))
+            if (metaProperty != null && metaProperty.Name != null && !metaProperty.Name.StartsWith("LNK_GENERATED"))
             {
-                SMMetaProperty prop = this.SMObject.AllMetaProperties().Find(m => m.MetaProperty.SoftEquals(data))?.MetaProperty;
+                SMMetaProperty prop = this.SMObject.AllMetaProperties().Find(m => m.MetaProperty.SoftEquals(metaProperty))?.MetaProperty;
 
                 if (prop != null)
                 {
@@ -165,11 +164,11 @@ namespace CYVIVEX.SmartModelling.Common.Models.ACM
                 this.ScopedClassifications.Remove(classification);
         }
 
-        protected void CheckClassification(SMClassification c)
+        protected void CheckClassification(SMClassification classification)
         {
             if (this.SMObject != null)
             {
-                foreach (SMMetaClass2MetaProperty mp in c.MetaProperties)
+                foreach (SMMetaClass2MetaProperty mp in classification.MetaProperties)
                 {
                     this.ScopeProperty(mp.MetaProperty);
                 }

@@ -45,10 +45,9 @@ namespace CYVIVEX.SmartModelling.Common.Models.ACM
             }
         }
 
-        public SMScopedQueryItem ScopeQueryItem(SMQueryItem data)
+        public SMScopedQueryItem ScopeQueryItem(SMQueryItem queryItem)
         {
-            SMScopedQueryItem sqi = null;
-            sqi = CommonAccess.SmartModelFactory.CreateScopedQueryItemSmartModel(data, this);
+            SMScopedQueryItem sqi = CommonAccess.SmartModelFactory.CreateScopedQueryItemSmartModel(queryItem, this);
 
             if (!this.ScopedQueryItems.Contains(sqi))
                 this.ScopedQueryItems.Add(sqi);

@@ -47,23 +47,23 @@ namespace CYVIVEX.SmartModelling.Common.Models.Enum
 
         public static SMACMStatus GetSMACMStatus(this ACMVisibility val)
         {
-            SMACMStatus type = null;
+            SMACMStatus status = null;
             switch (val)
             {
                 case ACMVisibility.NOTPUBLISHED:
-                    type = notpublished;
+                    status = notpublished;
                     break;
                 case ACMVisibility.HIDDEN:
-                    type = hidden;
+                    status = hidden;
                     break;
                 case ACMVisibility.VISIBLE:
-                    type = visible;
+                    status = visible;
                     break;
                 case ACMVisibility.WRITABLE:
-                    type = writable;
+                    status = writable;
                     break;
             }
-            return type;
+            return status;
         }
     }
 }

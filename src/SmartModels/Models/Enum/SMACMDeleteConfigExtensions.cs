@@ -7,18 +7,18 @@ namespace CYVIVEX.SmartModelling.Common.SmartModels.Models.Enum
     {
         public static SMACMDeleteConfig GetSMACMDeleteConfig(this ACMDeleteConfig val)
         {
-            SMACMDeleteConfig enval = null;
+            SMACMDeleteConfig deleteConfig = null;
             switch (val)
             {
-                case ACMDeleteConfig.NOTDELETEABLE: enval = notdeleteable; break;
-                case ACMDeleteConfig.REMOVEFROMOWNER: enval = remove; break;
-                case ACMDeleteConfig.DELETEABLE: enval = delete; break;
+                case ACMDeleteConfig.NOTDELETEABLE: deleteConfig = notdeleteable; break;
+                case ACMDeleteConfig.REMOVEFROMOWNER: deleteConfig = removeFromOwner; break;
+                case ACMDeleteConfig.DELETEABLE: deleteConfig = deleteable; break;
             }
-            return enval;
+            return deleteConfig;
         }
 
         static SMACMDeleteConfig notdeleteable = new SMACMDeleteConfig("Not deleteable", 0);
-        static SMACMDeleteConfig remove = new SMACMDeleteConfig("Remove from owner", 1);
-        static SMACMDeleteConfig delete = new SMACMDeleteConfig("Deleteable", 2);
+        static SMACMDeleteConfig removeFromOwner = new SMACMDeleteConfig("Remove from owner", 1);
+        static SMACMDeleteConfig deleteable = new SMACMDeleteConfig("Deleteable", 2);
     }
 }

@@ -31,16 +31,16 @@ namespace CYVIVEX.SmartModelling.Common.SmartModels.Models.Proxy
                 {
                     foreach (SMMetaProxyProperty mp in this.Parent.MetaProxyProperties)
                     {
-                        SMMetaProxyProperty mp2 = (SMMetaProxyProperty)mp.ShallowCopy();
-                        mp2.IsInherited = true;
-                        props.Add(mp2);
+                        SMMetaProxyProperty inheritedCopy = (SMMetaProxyProperty)mp.ShallowCopy();
+                        inheritedCopy.IsInherited = true;
+                        props.Add(inheritedCopy);
                     }
 
                     foreach (SMMetaProxyProperty mp in this.Parent.InheritedMetaProxyProperties)
                     {
-                        SMMetaProxyProperty mp2 = (SMMetaProxyProperty)mp.ShallowCopy();
-                        mp2.IsInherited = true;
-                        props.Add(mp2);
+                        SMMetaProxyProperty inheritedCopy = (SMMetaProxyProperty)mp.ShallowCopy();
+                        inheritedCopy.IsInherited = true;
+                        props.Add(inheritedCopy);
                     }
 
                 }
@@ -79,15 +79,15 @@ namespace CYVIVEX.SmartModelling.Common.SmartModels.Models.Proxy
             }
         }
 
-        public SMMetaProxyProperty CreateMetaProxyProperty(SMMetaProperty data)
+        public SMMetaProxyProperty CreateMetaProxyProperty(SMMetaProperty metaProperty)
         {
             SMMetaProxyProperty smp = null;
-            if (data != null && data.Name != null)
+            if (metaProperty != null && metaProperty.Name != null)
             {
-                smp = CommonAccess.SmartModelFactory.CreateMetaProxyPropertySmartModel(Guid.NewGuid(), Namespace, data.Name, data.Description, data.Name, data.DataType, null, false, false, false, null, this);
+                smp = CommonAccess.SmartModelFactory.CreateMetaProxyPropertySmartModel(Guid.NewGuid(), Namespace, metaProperty.Name, metaProperty.Description, metaProperty.Name, metaProperty.DataType, null, false, false, false, null, this);
                 smp.AreDirectDependenciesSpecified = true;
-                SMMetaProxyProperty oldOne = this.AllMetaProxyProperties().Find(m => this.AreConflicting(m, smp));
-                if (oldOne == null)
+                SMMetaProxyProperty conflictingProperty = this.AllMetaProxyProperties().Find(m => this.AreConflicting(m, smp));
+                if (conflictingProperty == null)
                 {
                     this.MetaProxyProperties.Add(smp);
                 }
@@ -106,14 +106,14 @@ namespace CYVIVEX.SmartModelling.Common.SmartModels.Models.Proxy
             newProperty.AreExtendedDetailsSpecified = true;
 
             SMCollection<SMMetaProxyProperty> props = this.AllMetaProxyProperties();
-            SMMetaProxyProperty oldPropertyWithMatchingPropertyId = props.Find(m => this.AreConflicting(m, newProperty));
-            if (oldPropertyWithMatchingPropertyId != null && oldPropertyWithMatchingPropertyId.Deleted)
+            SMMetaProxyProperty conflictingProperty = props.Find(m => this.AreConflicting(m, newProperty));
+            if (conflictingProperty != null && conflictingProperty.Deleted)
             {
                 //undelete
-                oldPropertyWithMatchingPropertyId.Deleted = false;
+                conflictingProperty.Deleted = false;
                 return true;
             }
-            else if (oldPropertyWithMatchingPropertyId == null)
+            else if (conflictingProperty == null)
             {
                 this.m_metaProxyProperties.Add(newProperty);
                 return true;

@@ -67,20 +67,20 @@ namespace CYVIVEX.SmartModelling.Common.SmartModels.Models.Proxy
         {
             if (o is SMMetaProxyProperty)
             {
-                var p = o as SMMetaProxyProperty;
-                var b = false;
+                var other = o as SMMetaProxyProperty;
+                var isEqual = false;
                 
                 if (this.MetaProxy == null)
                 {
-                    b = p.MetaProxy == null;
+                    isEqual = other.MetaProxy == null;
                 }
                 else
                 {
-                    if (p.MetaProxy != null)
-                        b = this.MetaProxy.SoftEquals(p.MetaProxy);
+                    if (other.MetaProxy != null)
+                        isEqual = this.MetaProxy.SoftEquals(other.MetaProxy);
                 }
 
-                return b;
+                return isEqual;
             }
             else
             {
